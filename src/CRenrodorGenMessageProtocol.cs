@@ -1,6 +1,6 @@
 namespace TorneLio
 {
-    using RenrodorApplicationClientBase;
+    using static TorneLio.RenrodorApplicationClientBase;
     using Renrodor.Park.Common;
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;

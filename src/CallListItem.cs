@@ -1,5 +1,4 @@
 using System;
-using Renrodor.CSTA;
 
 namespace TorneLio
 {

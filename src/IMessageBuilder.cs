@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using log4net;
 using Renrodor_CSTA2OAI;
-using galsatec.csta.msg;
-using Galsatec.Common;
-using system_interface;
 using Renrodor.Park.Common;
 using System.Net.Sockets;
 using System.Xml.Serialization;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using Galsatec.Common;
 using log4net;
 using Renrodor.Park.Common;
-using system_interface;
 
 namespace TorneLio
 {

@@ -1,5 +1,3 @@
-using Renrodor;
-using Galsatec.DataRepository.Domain.Services.Entities;
 using System.Collections.Generic;
 using Renrodor.Park.WebApiClient;
 using Renrodor.Park.Common;

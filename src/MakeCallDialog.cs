@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using Renrodor.TrayApplication;
 using log4net;
 using System.Reflection;
 

@@ -1,5 +1,4 @@
 using System;
-using Renrodor.TrayApplication;
 using System.Reflection;
 using log4net;
 using System.Diagnostics.CodeAnalysis;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Reflection;
 
-using Renrodor;
 using Renrodor_CSTA2OAI;
 using System.Diagnostics.CodeAnalysis;
 

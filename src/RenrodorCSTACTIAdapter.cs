@@ -9,7 +9,7 @@ using System.Timers;
 using log4net;
 using log4net.Config;
 
-using RenrodorApplicationClientBase;
+using static TorneLio.RenrodorApplicationClientBase;
 using Renrodor_CSTA2OAI;
 using Renrodor.Connection;
 using Renrodor.Connection.RenrodorRabbit;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Diagnostics.CodeAnalysis;
 
-using Galsatec.Common;
 using log4net;
 using Renrodor_CSTA2OAI;
 

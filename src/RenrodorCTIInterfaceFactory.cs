@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Reflection;
 using log4net;
-using Renrodor.CSTA;
 
 namespace TorneLio{
     /// <summary>

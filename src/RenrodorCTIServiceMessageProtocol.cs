@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using log4net;
 
-using RenrodorApplicationClientBase;
+using static TorneLio.RenrodorApplicationClientBase;
 
 using Renrodor.Park.Common;
 

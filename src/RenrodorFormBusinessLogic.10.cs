@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 using log4net;
-using RenrodorApplicationClientBase;
+using static TorneLio.RenrodorApplicationClientBase;
 
 namespace TorneLio
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using RenrodorApplicationClientBase;
+using static TorneLio.RenrodorApplicationClientBase;
 using Renrodor_CSTA2OAI;
 using log4net;
 

@@ -5,7 +5,7 @@ using Renrodor.Park.Common;
 using System.Collections.Generic;
 using System;
 
-using RenrodorApplicationClientBase;
+using static TorneLio.RenrodorApplicationClientBase;
 
 namespace TorneLio {
     public partial class RenrodorFormBusinessLogic {

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Galsatec.DataRepository.Domain.Services.Entities;
-using RenrodorLibCommon;
 using Renrodor_CSTA2OAI;
-using Renrodor_Connection;
 using log4net;
-using EvraLio;
 using TorneLio.Properties;
 using System.Xml.Serialization;
 using Renrodor.Park.WebApiClient;

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using log4net;
-using Galsatec.Common;
-using Renrodor;
-using Galsatec.Park.Common;
 
 namespace TorneLio
 {

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Windows.Forms;
 using log4net;
-using Galsatec.DataRepository.Domain.Services.Entities.Paging;
-using Renrodor;
-using EvraLio;
 
 namespace TorneLio
 {
@@ -497,7 +494,7 @@ namespace TorneLio
             ServerScopeForm.Trace(ServerScopeForm.TraceType.info_, String.Format("Send lamp {0} lamp state = {1} to clients",
                 button.LampID, button.LampState.ToString()));
             RenrodorAsyncListenerSocket.SendLampState(button.LampID, button.LampState);
-            ServerScopeForm.Trace(ServerScopeForm.TraceType.debug_, string.Format("Send button address {0} call state = {1} to clients",
+            ServerScopeForm.Trace(ServerScopeForm.TraceType.info_, string.Format("Send button address {0} call state = {1} to clients",
                 button.Address, button.CallState.ToString()));
             RenrodorAsyncListenerSocket.SendCallState(button.Address, button.CallID, button.CallState, button.CallReason);
         }

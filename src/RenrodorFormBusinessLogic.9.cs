@@ -1,6 +1,6 @@
 using log4net;
 using Renrodor_CSTA2OAI;
-using RenrodorApplicationClientBase;
+using static TorneLio.RenrodorApplicationClientBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1574,7 +1574,7 @@ namespace TorneLio
                 }
 
                 // Any cause, including Busy, raises an error message in the status bar.
-                RenrodorGlobalData.form__.SetSystemMessageStatusBar(MessageType.err_,
+                RenrodorGlobalData.form__.SetSystemMessageStatusBar(MessageType.error_,
                         string.Format("The requested operation has failed (cause={0})",
                             failedEvent.Cause.ToString()));
             }

@@ -1,6 +1,6 @@
 namespace TorneLio
 {
-    using RenrodorApplicationClientBase;
+    using static TorneLio.RenrodorApplicationClientBase;
     using System.Collections.Generic;
     using System.Drawing;
 

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-using RenrodorConstants;
-using Galsatec.Common;
 
 using Renrodor_CSTA2OAI;
-using Galsatec.DataRepository.Domain.Services.Entities;
 
 namespace TorneLio
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using log4net;
 using System.Reflection;
-using Galsatec.DataRepository.Domain.Services.Entities;
 
 namespace TorneLio
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.Data;
 
-using Renrodor;
 using System.Diagnostics.CodeAnalysis;
 
 namespace TorneLio

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Spok.Park.Common;
+using Renrodor.Park.Common;
 
 namespace TorneLio
 {
@@ -8,11 +8,11 @@ namespace TorneLio
 	/// Each Send method follows the same order: check the protocol, validate arguments, log, then
 	/// format and send only if the application subscribed to that event name.
 	/// </summary>
-	public class SpokApplicationClientBase : ISpokApplicationClientInterface
+	public class RenrodorApplicationClientBase : IRenrodorApplicationClientInterface
 	{
 		private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-		public SpokApplicationClientBase()
+		public RenrodorApplicationClientBase()
 		{
 			// A new client starts neither deleted nor owner; callers set these flags later.
 			Deleted = false;
@@ -121,7 +121,8 @@ namespace TorneLio
 			direct,
 			redirect,
 			transfered,
-			unpark
+			unpark,
+			none
 		}
 
 		public enum ParkState { hold, idle }
@@ -239,7 +240,7 @@ namespace TorneLio
 			}
 		}
 
-		public void SendAgentState(SpokApplicationClientBase.AgentState agentState)
+		public void SendAgentState(RenrodorApplicationClientBase.AgentState agentState)
 		{
 			if (ClientProtocol == null)
 				throw new NullReferenceException("invalid message application protocol");
@@ -525,7 +526,7 @@ namespace TorneLio
 				sendMessage(stringMessage);
 		}
 
-		public ISpokApplicationMessageProtocol ClientProtocol { get; set; }
+		public IRenrodorApplicationMessageProtocol ClientProtocol { get; set; }
 
 		public string LastMessageSent { get; protected set; }
 

@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 
-using SpokApplicationClientBase;
-using Spok_CSTA2OAI;
-using Spok.Park.Common;
-using Spok.Park.WebApiClient;
+using static TorneLio.RenrodorApplicationClientBase;
+using Renrodor_CSTA2OAI;
+using Renrodor.Park.Common;
+using Renrodor.Park.WebApiClient;
 using System.Diagnostics.CodeAnalysis;
 
 namespace TorneLio
 {
-    public partial class SpokFormBusinessLogic
+    public partial class RenrodorFormBusinessLogic
     {
         [ExcludeFromCodeCoverage]
         public string RetrieveParkAddress
@@ -45,7 +45,7 @@ namespace TorneLio
             set { requestTimer__ = value; }
         }
 
-        public SpokFormBusinessLogic()
+        public RenrodorFormBusinessLogic()
         {
             callInformation__ = new Dictionary<string, List<CallInformation>>();
             agentState__ = AgentState.unknown;
@@ -53,7 +53,7 @@ namespace TorneLio
             agentPassword__ = string.Empty;
             park_slots__ = new List<ParkSlot>();
             // The request timer is created with 5000, taken here to be milliseconds.
-            requestTimer__ = new SpokTimer(5000);
+            requestTimer__ = new RenrodorTimer(5000);
 
             // The consultation call state is reset at construction so the first park or unpark
             // starts with no leftover call.
@@ -226,7 +226,7 @@ namespace TorneLio
             }
         }
 
-        public void OnParkinglotMessageReminder(IParkRemindersInterface listView, SpokParkMessageReminderEventArgs arg)
+        public void OnParkinglotMessageReminder(IParkRemindersInterface listView, RenrodorParkMessageReminderEventArgs arg)
         {
             if (listView == null)
             {
@@ -234,7 +234,7 @@ namespace TorneLio
             }
             if (arg == null)
             {
-                throw new ArgumentNullException("SpokParkMessageReminderEventArgs");
+                throw new ArgumentNullException("RenrodorParkMessageReminderEventArgs");
             }
             if (arg.ParkSlot != null)
             {
@@ -263,7 +263,7 @@ namespace TorneLio
             listView.SetParkReminder(arg.Type, arg.Message);
 
             // Every reminder that is shown is also forwarded to the connected socket clients.
-            SpokAsyncListenerSocket.SendParkinglotMessage(arg.Type, arg.Message);
+            RenrodorAsyncListenerSocket.SendParkinglotMessage(arg.Type, arg.Message);
         }
 
         public ParkSlot GetParkSlot(IParkExtensionsListInterface parkExtensions, string parkExtension, out string errmsg)
@@ -364,7 +364,7 @@ namespace TorneLio
             log.Debug(string.Format("UpdateParkSlot: Send parkslot event to clients for parkSlot[site='{0}',parkAddress='{1}'] state={2} sessionInfo='{3}'",
                                     parkSlot.SiteName, parkSlot.ParkAddress, parkSlot.State.ToString(), parkSlot.SessionInfo));
 
-            SpokAsyncListenerSocket.SendParkSlotEvent(parkSlot);
+            RenrodorAsyncListenerSocket.SendParkSlotEvent(parkSlot);
         }
 
         [ExcludeFromCodeCoverage]
@@ -374,7 +374,7 @@ namespace TorneLio
             // reused and not replaced.
             if (parkinglotClient__ == null)
             {
-                parkinglotClient__ = new SpokParkinglotClient();
+                parkinglotClient__ = new RenrodorParkinglotClient();
             }
         }
 
@@ -569,7 +569,7 @@ namespace TorneLio
             }
             // The argument and configuration checks throw before the try block, so they reach the
             // caller as exceptions rather than as a false return.
-            if (SpokGlobalData.cti_interface__ == null)
+            if (RenrodorGlobalData.cti_interface__ == null)
             {
                 log.Error("ParkinglotPark: invalid CTI adapter object");
                 throw new NullReferenceException("invalid CTI adapter object");
@@ -594,11 +594,11 @@ namespace TorneLio
                     log.Debug(string.Format("ParkinglotPark: set parkExtension='{0}'", parkExtension));
 
                     log.Debug(string.Format("ParkinglotPark: calling CTI interface parkinglot park call[call='{0}',device='{1}'] to park extension '{2}'", callId, deviceId, parkExtension));
-                    SpokGlobalData.cti_interface__.SingleStepTransferToParkExtension(callId, deviceId, parkExtension, ParkingLotFunctionEnum.park_);
+                    RenrodorGlobalData.cti_interface__.SingleStepTransferToParkExtension(callId, deviceId, parkExtension, ParkingLotFunctionEnum.park_);
                     // An empty transfer call id means the transfer produced no call to follow. The
                     // original line and call are then left as they were, but the method still
                     // returns true.
-                    if (!string.IsNullOrEmpty(SpokGlobalData.cti_interface__.SingleStepTransferParkCallId))
+                    if (!string.IsNullOrEmpty(RenrodorGlobalData.cti_interface__.SingleStepTransferParkCallId))
                     {
                         OriginalLine = address;
                         OriginalConsultationCall = callId;
@@ -659,7 +659,7 @@ namespace TorneLio
                 log.Error("ParkinglotUnPark_ActiveCall: invalid parking lot client");
                 throw new NullReferenceException("invalid parking lot client");
             }
-            if (SpokGlobalData.cti_interface__ == null)
+            if (RenrodorGlobalData.cti_interface__ == null)
             {
                 log.Error("ParkinglotUnPark_ActiveCall: invalid CTI adapter object");
                 throw new NullReferenceException("invalid CTI adapter object");
@@ -699,8 +699,8 @@ namespace TorneLio
                 if (!consultParkedCall)
                 {
                     log.Debug(string.Format("ParkinglotUnPark_ActiveCall: single-step-transfer the call[call='{0}',device='{1}'] to pick extension '{2}'", callid, deviceid, parkslot.PickAddress));
-                    SpokGlobalData.cti_interface__.SingleStepTransferToParkExtension(callid, deviceid, parkslot.PickAddress, ParkingLotFunctionEnum.unpark_);
-                    if (!string.IsNullOrEmpty(SpokGlobalData.cti_interface__.SingleStepTransferParkCallId))
+                    RenrodorGlobalData.cti_interface__.SingleStepTransferToParkExtension(callid, deviceid, parkslot.PickAddress, ParkingLotFunctionEnum.unpark_);
+                    if (!string.IsNullOrEmpty(RenrodorGlobalData.cti_interface__.SingleStepTransferParkCallId))
                     {
                         OriginalConsultationCall = callid;
                         OriginalLine = addressid;
@@ -720,7 +720,7 @@ namespace TorneLio
                     OriginalLine = addressid;
                     park_extension__ = parkslot.ParkAddress;
                     log.Debug(string.Format("ParkinglotUnPark_ActiveCall: set park extension = '{0}'", park_extension__));
-                    SpokGlobalData.cti_interface__.ConsultCall(callid, deviceid, parkslot.PickAddress, ConsultOptionType.Consultation);
+                    RenrodorGlobalData.cti_interface__.ConsultCall(callid, deviceid, parkslot.PickAddress, ConsultOptionType.Consultation);
                     return true;
                 }
             }
@@ -756,7 +756,7 @@ namespace TorneLio
                 log.Error("ParkinglotCompleteJoin: invalid parking lot client");
                 throw new NullReferenceException("invalid parking lot client");
             }
-            if (SpokGlobalData.cti_interface__ == null)
+            if (RenrodorGlobalData.cti_interface__ == null)
             {
                 log.Error("ParkinglotCompleteJoin: invalid CTI adapter object");
                 throw new NullReferenceException("invalid CTI adapter object");
@@ -844,7 +844,7 @@ namespace TorneLio
                 log.Error("ParkinglotUnPark_NoActiveCall: invalid parking lot client");
                 throw new NullReferenceException("invalid parking lot client");
             }
-            if (SpokGlobalData.cti_interface__ == null)
+            if (RenrodorGlobalData.cti_interface__ == null)
             {
                 log.Error("ParkinglotUnPark_NoActiveCall: invalid CTI adapter object");
                 throw new NullReferenceException("invalid CTI adapter object");
@@ -924,6 +924,5 @@ namespace TorneLio
 
         private ITimer requestTimer__;
 
-        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
     }
 }

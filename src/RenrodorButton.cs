@@ -7,7 +7,7 @@ using System.Windows.Forms;
 namespace TorneLio
 {
 	[ExcludeFromCodeCoverage]
-	public class SpokButton : Button, ISpokButton
+	public class RenrodorButton : Button, IRenrodorButton
 	{
 		protected static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 		
