@@ -119,6 +119,8 @@ namespace TorneLio
         /// so both instances agree on WM_SHOWME.
         /// </summary>
         public static readonly int WM_SHOWME = RegisterWindowMessage("WM_SHOWME_TORNELIO");
+        // Without it Mono runs the initialiser when it compiles Main, and user32 is missing there.
+        static NativeMethods() { }
 
         [System.Runtime.InteropServices.DllImport("user32")]
         public static extern bool PostMessage(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Forms;
 
 using log4net;
 
@@ -10,6 +9,7 @@ using static TorneLio.RenrodorApplicationClientBase;
 using Renrodor.Park.Common;
 
 using Renrodor_CSTA2OAI;
+using AgentState = TorneLio.RenrodorApplicationClientBase.AgentState;
 
 namespace TorneLio
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 using static TorneLio.RenrodorApplicationClientBase;
 using Renrodor_CSTA2OAI;
+using AgentState = TorneLio.RenrodorApplicationClientBase.AgentState;
 using log4net;
 
 namespace TorneLio

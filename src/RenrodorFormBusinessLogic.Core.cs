@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using static TorneLio.RenrodorApplicationClientBase;
 using Renrodor_CSTA2OAI;
+using AgentState = TorneLio.RenrodorApplicationClientBase.AgentState;
 using Renrodor.Park.Common;
 using Renrodor.Park.WebApiClient;
 using System.Diagnostics.CodeAnalysis;
