@@ -756,7 +756,7 @@ namespace TorneLio
             }
             else
             {
-                response = CreateQueryResponse(QueryStatus.success, query_function, "UP");
+                response = CreateQueryResponse(QueryStatus.success, query_function, RenrodorGlobalData.cti_interface__.LinkState.ToString().ToUpper());
             }
             return response;
         }
@@ -1102,7 +1102,7 @@ namespace TorneLio
                 password = msgs[5];
             }
 
-            if (RenrodorGlobalData.form__.HandleAgentLoginRequest(agentId, extension, password, out info))
+            if (RenrodorGlobalData.form__.HandleAgentLoginRequest(agentId, password, extension, out info))
             {
                 response = CreateRequestResponse(RequestStatus.success, String.Format("{0} {1}", acdfunction, agentId), string.Empty);
             }

@@ -521,7 +521,7 @@ namespace TorneLio
             {
                 string errorMessage = string.Empty;
                 // The error text from the cancel request is not used here.
-                RenrodorGlobalData.form__.HandleButtonPressRequest(255, out errorMessage);
+                RenrodorGlobalData.form__.HandleButtonPressRequest(253, out errorMessage);
                 dialString__ = string.Empty;
                 RenrodorGlobalData.form__.SetDisplayText(3u, String.Empty);
                 RequestedFunction = RequestedButtonFunction.none;

@@ -39,6 +39,8 @@ namespace StandIn
         public bool Consult;
         /// <summary>A park connection that the parking lot service knows (OnParked / OnUnparked).</summary>
         public bool ServicePark;
+        /// <summary>A park connection whose call a consultation picked up: it stays until the consultation is transferred or conferenced, and holds the call again when the consultation is cancelled.</summary>
+        public bool Picked;
 
         /// <summary>parked, ringback, busy, alerting, connected or held.</summary>
         public string StateText
@@ -78,6 +80,8 @@ namespace StandIn
         public bool Answered;
         /// <summary>The called number was busy: the calling side hears busy until it clears.</summary>
         public bool Failed;
+        /// <summary>The device that single-step transferred the call (the ringing side's last redirection), or null.</summary>
+        public string Redirecting;
 
         public IEnumerable<Leg> Others(Leg leg)
         {
@@ -153,7 +157,7 @@ namespace StandIn
 
         public ConnectionID Conn(Leg leg)
         {
-            return leg == null ? null : new ConnectionID { CallID = leg.Id, DeviceID = dialect__.ConnectionDevice(leg.Device) };
+            return leg == null ? null : new ConnectionID { CallID = leg.Id, DeviceID = dialect__.ConnectionDevice(leg.Device, link__ == null ? null : link__.MonitorOf(leg.Device)) };
         }
     }
 }

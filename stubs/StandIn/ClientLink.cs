@@ -11,14 +11,16 @@ using Renrodor.Connection.RenrodorSocket;
 namespace StandIn
 {
     /// <summary>
-    /// A client's TCP link, framed as the client's connection library frames it (SocketFraming). A reader thread
-    /// hands each message to the server; a writer thread sends queued messages in order. Session and monitors
-    /// are read and changed only under the server's lock.
+    /// A client's TCP link, framed as the client's connection library frames it (SocketFraming), or a link over
+    /// another carrier (a broker: BrokerLink). A reader thread hands each message to the server; a writer thread
+    /// sends queued messages in order. Session and monitors are read and changed only under the server's lock.
     /// </summary>
     internal sealed class ClientLink
     {
-        private readonly TcpClient client__;
-        private readonly NetworkStream stream__;
+        // The carrier: read blocks for the next message (null: the link ended), write sends one, close ends it.
+        private readonly Func<string> read__;
+        private readonly Action<string> write__;
+        private readonly Action close__;
         private readonly BlockingCollection<string> outbox__ = new BlockingCollection<string>();
         private sealed class Monitor
         {
@@ -33,9 +35,19 @@ namespace StandIn
         public ClientLink(int number, TcpClient client)
         {
             Number = number;
-            client__ = client;
-            client__.NoDelay = true;
-            stream__ = client.GetStream();
+            client.NoDelay = true;
+            NetworkStream stream = client.GetStream();
+            read__ = () => SocketFraming.Read(stream);
+            write__ = msg => SocketFraming.Write(stream, msg);
+            close__ = client.Close;
+        }
+
+        public ClientLink(int number, Func<string> read, Action<string> write, Action close)
+        {
+            Number = number;
+            read__ = read;
+            write__ = write;
+            close__ = close;
         }
 
         public int Number { get; private set; }
@@ -54,7 +66,7 @@ namespace StandIn
                 try
                 {
                     string msg;
-                    while ((msg = SocketFraming.Read(stream__)) != null)
+                    while ((msg = read__()) != null)
                     {
                         onMessage(this, msg);
                     }
@@ -73,7 +85,7 @@ namespace StandIn
                 {
                     foreach (string msg in outbox__.GetConsumingEnumerable())
                     {
-                        SocketFraming.Write(stream__, msg);
+                        write__(msg);
                     }
                 }
                 catch (Exception)
@@ -106,12 +118,18 @@ namespace StandIn
                 return;
             }
             outbox__.CompleteAdding();
-            client__.Close();
+            close__();
         }
 
         public bool Monitors(string device)
         {
             return monitors__.Values.Any(m => m.Devices.Contains(device));
+        }
+
+        /// <summary>The monitored device (MonitorStart) whose monitor covers device, or null.</summary>
+        public string MonitorOf(string device)
+        {
+            return monitors__.Values.Where(m => m.Devices.Contains(device)).Select(m => m.Device).FirstOrDefault();
         }
 
         public bool HasMonitor(string crossRef)

@@ -361,9 +361,11 @@ namespace StandIn
             {
                 throw Fault.State("call " + leg.Id + " has nobody to transfer");
             }
+            Emit(leg.Device, v => dialect__.SingleStepTransferred(v, leg, destination.Number));
             Drop(leg);
             call.Calling = from.Device;
             call.Answered = false;
+            call.Redirecting = leg.Device;
             Leg to = Connect(call, from, destination, target, parked, CauseKind.None);
             return new SingleStepTransferCallResponse { TransferredCall = ConnOf(to ?? from) };
         }
@@ -520,7 +522,7 @@ namespace StandIn
             }
         }
 
-        /// <summary>The parties waiting at the park connection join call, and the park connection goes.</summary>
+        /// <summary>The parties waiting at the park connection join call, and the park connection goes (after a consultation's pick: with the consultation, see Join).</summary>
         private Leg Pick(Call call, Leg from, Leg park, CauseKind cause)
         {
             Call parkedCall = park.Call;
@@ -528,7 +530,11 @@ namespace StandIn
             {
                 Drop(ringing);
             }
-            RemoveLeg(park);
+            park.Picked = cause == CauseKind.ConsultCall;
+            if (!park.Picked)
+            {
+                RemoveLeg(park);
+            }
             List<Leg> moved = parkedCall.Legs.ToList();
             foreach (Leg leg in moved)
             {
@@ -538,7 +544,7 @@ namespace StandIn
             parkedCall.Legs.Clear();
             calls__.Remove(parkedCall);
             call.Answered = true;
-            Leg party = moved.FirstOrDefault();
+            Leg party = moved.FirstOrDefault(l => l != park);
             if (party != null)
             {
                 Emit(from.Device, v => dialect__.Established(v, from, party, cause));
@@ -598,7 +604,7 @@ namespace StandIn
             Emit(leg.Device, v => dialect__.Retrieved(v, leg));
         }
 
-        /// <summary>Moves gone's far parties into keep; the device's two connections (active, held) leave.</summary>
+        /// <summary>Moves gone's far parties into keep; the device's two connections (active, held) and a park connection a consultation picked from leave.</summary>
         private void Join(Call keep, Call gone, Leg active, Leg held)
         {
             RemoveLeg(active);
@@ -610,6 +616,10 @@ namespace StandIn
             }
             gone.Legs.Clear();
             calls__.Remove(gone);
+            foreach (Leg park in keep.Legs.Where(l => l.Picked).ToList())
+            {
+                RemoveLeg(park);
+            }
         }
 
         private void CheckPair(Leg active, Leg held)
@@ -719,7 +729,7 @@ namespace StandIn
 
         private ConnectionID ConnOf(Leg leg)
         {
-            return leg == null ? null : new ConnectionID { CallID = leg.Id, DeviceID = dialect__.ConnectionDevice(leg.Device) };
+            return leg == null ? null : new ConnectionID { CallID = leg.Id, DeviceID = dialect__.ConnectionDevice(leg.Device, links__.Select(l => l.MonitorOf(leg.Device)).FirstOrDefault(m => m != null)) };
         }
 
         private void Note(Action<IParkDevices> note)

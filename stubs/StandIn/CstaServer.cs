@@ -22,7 +22,8 @@ namespace StandIn
         private readonly object sync__ = new object();
         private readonly Serializer codec__ = new Serializer();
         private readonly StandInSettings settings__;
-        private readonly Dialect dialect__;
+        // The dialect the settings choose now (a test may switch it while the server runs).
+        private Dialect dialect__ { get { return Dialect.Of(settings__); } }
         private readonly int requestedPort__;
         private readonly Random random__ = new Random();
         private readonly List<ClientLink> links__ = new List<ClientLink>();
@@ -50,7 +51,6 @@ namespace StandIn
             requestedPort__ = port;
             Park = park;
             settings__ = settings ?? new StandInSettings();
-            dialect__ = Dialect.For(settings__.PbxType);
             names__ = new Dictionary<string, string>(settings__.DeviceNames);
             Log = Console.Out;
         }
@@ -235,6 +235,20 @@ namespace StandIn
             }
         }
 
+        /// <summary>Adds a client link that came another way than the CSTA port (BrokerLink); create gets its number.</summary>
+        internal ClientLink AddLink(string how, Func<int, ClientLink> create)
+        {
+            ClientLink link;
+            lock (sync__)
+            {
+                link = create(++nextLink__);
+                links__.Add(link);
+            }
+            Write("#{0} connected {1}", link.Number, how);
+            link.Start(OnMessage, OnClosed);
+            return link;
+        }
+
         private void OnClosed(ClientLink link)
         {
             lock (sync__)
@@ -298,7 +312,7 @@ namespace StandIn
                 case RegisterTerminalDN r:
                     return RegisterDNs(link, r);
                 case SystemQuery _:
-                    return new SystemQueryResponse { PBXType = settings__.PbxType ?? string.Empty, PBXIPAddress = settings__.PbxIPAddress ?? string.Empty };
+                    return new SystemQueryResponse { PBXType = Dialect.PbxTypeOf(settings__), PBXIPAddress = settings__.PbxIPAddress ?? string.Empty };
                 case QueryReasonCode r:
                     return ReasonCodes(r);
                 case GetAgentState r:

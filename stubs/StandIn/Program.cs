@@ -9,8 +9,9 @@ using System.Threading;
 namespace StandIn
 {
     /// <summary>
-    /// Reads StandIn.exe.config, starts the parking lot service (ParkService, unless ParkService=false), the CSTA
-    /// server and the control port, prints one ready line, and runs until killed or until its standard input
+    /// Reads StandIn.exe.config ("--dialect NAME" overrides its Dialect, "--broker HOST:PORT" its Broker), starts
+    /// the parking lot service (ParkService, unless ParkService=false), the CSTA server, the control port and the
+    /// broker link (when Broker is set), prints one ready line, and runs until killed or until its standard input
     /// closes. Lines typed on standard input are control commands too. Standard input from /dev/null (as
     /// start.sh gives it) is not taken as closed.
     /// </summary>
@@ -22,6 +23,9 @@ namespace StandIn
             try
             {
                 settings = StandInSettings.FromAppSettings(ConfigurationManager.AppSettings);
+                settings.Dialect = Dialect.FromArguments(args) ?? settings.Dialect;
+                settings.Broker = BrokerLink.FromArguments(args) ?? settings.Broker;
+                BrokerLink.Endpoint(settings.Broker);
             }
             catch (Exception e)
             {
@@ -55,8 +59,15 @@ namespace StandIn
                 Console.Error.WriteLine("StandIn: cannot listen: " + e.Message);
                 return 1;
             }
+            // clients with ConnectionType RabbitMQ: also through the broker (it keeps trying while the broker is away)
+            BrokerLink broker = BrokerLink.FromSettings(server, settings);
+            if (broker != null)
+            {
+                broker.Start();
+            }
             Console.WriteLine("StandIn ready: CSTA 127.0.0.1:{0}, control 127.0.0.1:{1}{2}", server.Port, control.Port,
-                park == null ? ", no parking lot service" : ", parking lot service http://127.0.0.1:" + park.Port);
+                (park == null ? ", no parking lot service" : ", parking lot service http://127.0.0.1:" + park.Port) +
+                (broker == null ? string.Empty : ", broker " + broker.Host + ":" + broker.Port));
             Console.Out.Flush();
             if (StdinIsDevNull())
             {
@@ -71,6 +82,10 @@ namespace StandIn
                 }
             }
             control.Stop();
+            if (broker != null)
+            {
+                broker.Stop();
+            }
             server.Stop();
             if (park != null)
             {

@@ -15,10 +15,11 @@ namespace StandIn
         {
             CstaPort = 7001;
             ControlPort = 7002;
+            Dialect = string.Empty;
             PbxType = string.Empty;
             PbxIPAddress = "127.0.0.1";
             OutsideAnswerMs = 1000;
-            BusyNumbers = new HashSet<string>();
+            BusyNumbers = new HashSet<string> { "5550000" };
             DeviceNames = new Dictionary<string, string>();
             ReasonCodes = new Dictionary<ReasonCodeType, List<ReasonCode>>
             {
@@ -28,13 +29,21 @@ namespace StandIn
             };
             Trace = "types";
             ParkService = true;
+            Broker = string.Empty;
+            BrokerUser = "guest";
+            BrokerPassword = "guest";
         }
 
         /// <summary>CSTA port on 127.0.0.1 (0: any free port).</summary>
         public int CstaPort { get; set; }
         /// <summary>Control port on 127.0.0.1 (0: any free port).</summary>
         public int ControlPort { get; set; }
-        /// <summary>SystemQueryResponse.PBXType: "" is generic; a dialect name swaps the client's adapter (events stay generic for now).</summary>
+        /// <summary>
+        /// The PBX dialect spoken (Dialect.cs): CSTA (generic), Unify, UnifyOSV, Unify4K or NEC, as TorneLio's
+        /// Integration setting names the adapters; empty: the one PbxType names, else generic.
+        /// </summary>
+        public string Dialect { get; set; }
+        /// <summary>SystemQueryResponse.PBXType (the client swaps its CSTA interface on it); empty: the dialect's own.</summary>
         public string PbxType { get; set; }
         /// <summary>SystemQueryResponse.PBXIPAddress; empty stops the client's reason-code chain.</summary>
         public string PbxIPAddress { get; set; }
@@ -50,15 +59,26 @@ namespace StandIn
         public string Trace { get; set; }
         /// <summary>Whether Program starts the parking lot service.</summary>
         public bool ParkService { get; set; }
+        /// <summary>host:port of a RabbitMQ broker that Program also serves clients through (BrokerLink); empty: none.</summary>
+        public string Broker { get; set; }
+        /// <summary>Broker user and password (guest may only connect from the broker's own machine).</summary>
+        public string BrokerUser { get; set; }
+        public string BrokerPassword { get; set; }
 
         public static StandInSettings FromAppSettings(NameValueCollection app)
         {
             StandInSettings s = new StandInSettings();
             s.CstaPort = Int(app["CstaPort"], s.CstaPort);
             s.ControlPort = Int(app["ControlPort"], s.ControlPort);
+            s.Dialect = app["Dialect"] ?? s.Dialect;
             s.PbxType = app["PbxType"] ?? s.PbxType;
+            StandIn.Dialect.Of(s);
             s.PbxIPAddress = app["PbxIPAddress"] ?? s.PbxIPAddress;
             s.OutsideAnswerMs = Int(app["OutsideAnswerMs"], s.OutsideAnswerMs);
+            if (app["BusyNumbers"] != null)
+            {
+                s.BusyNumbers.Clear();
+            }
             foreach (string n in (app["BusyNumbers"] ?? string.Empty).Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 s.BusyNumbers.Add(n.Trim());
@@ -81,6 +101,9 @@ namespace StandIn
             {
                 s.ParkService = park;
             }
+            s.Broker = app["Broker"] ?? s.Broker;
+            s.BrokerUser = app["BrokerUser"] ?? s.BrokerUser;
+            s.BrokerPassword = app["BrokerPassword"] ?? s.BrokerPassword;
             return s;
         }
 

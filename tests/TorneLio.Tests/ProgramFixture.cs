@@ -27,7 +27,7 @@ namespace TorneLio.Tests
         {
             Environment.CurrentDirectory = Path.GetDirectoryName(typeof(ProgramFixture).Assembly.Location);
             Server = new CstaServer(7001, null) { Log = null };
-            Park = new ParkService(Server);
+            Park = new ParkService(Server, "ParkSlots.Test.config");
             Park.Start();
             Server.Park = Park;
             Server.Start();

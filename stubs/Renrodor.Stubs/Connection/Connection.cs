@@ -110,7 +110,7 @@ namespace Renrodor.Connection
                 case ConnectionTypes.Socket:
                     return (T)(object)new RenrodorSocketConnection(handler);
                 case ConnectionTypes.RabbitMQ:
-                    throw new NotSupportedException("The RabbitMQ connection is not available in this build yet; set ConnectionType to Socket.");
+                    return (T)(object)new RenrodorRabbit.RenrodorRabbitConnection(handler);
                 case ConnectionTypes.TSP_Renrodor:
                     throw new NotSupportedException("TSP_Renrodor is a Windows telephony service provider that is not part of this build; set ConnectionType to Socket.");
                 default:
