@@ -58,7 +58,7 @@ namespace TorneLio
                 log.Debug(string.Format("SetParkExtension(parkAddress={0}, pickAddress={1}, state= {2}, ringbackAddress={3})", parkSlot.ParkAddress, parkSlot.PickAddress, parkSlot.State.ToString(), parkSlot.RingbackAddress));
 
                 // Show time only for parked extensions
-                if (parkSlot.State != Renrodor.Park.Common.ParkStates.ParkSlotState.AVAILABLE)
+                if (parkSlot.State != Renrodor.Park.Common.ParkStates.ParkSlotState.empty)
                 {
                     //  updated data is in UTC, convert to local time
                     DateTime? localparktime = parkSlot.ParkTime;
@@ -113,7 +113,7 @@ namespace TorneLio
                         }
                         else
                         {
-                            // Order must match the columns. AVAILABLE slots get an empty time,
+                            // Order must match the columns. Free (empty) slots get an empty time,
                             // which also clears an earlier time when a row is updated.
                             string[] arr = new string[5] { parkSlot.ParkAddress, parkSlot.PickAddress, parkSlot.State.ToString(), parkDateTime, parkSlot.RingbackAddress };
                             log.Debug(string.Format("SetParkExtension: add item[parkExtension='{0}'] pickExtension={1} state={2} date/time={3} ringbackExtension={4}", parkSlot.ParkAddress, parkSlot.PickAddress, parkSlot.State.ToString(), parkDateTime, parkSlot.RingbackAddress));

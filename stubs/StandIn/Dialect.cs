@@ -450,10 +450,10 @@ namespace StandIn
             return "N<" + device + ">" + (name ?? string.Empty);
         }
 
-        /// <summary>"N&lt;ext/main&gt;" for a line of a client's monitored device, else "N&lt;id&gt;".</summary>
+        /// <summary>"N&lt;ext/main&gt;" for a line of a client's monitored device, else the plain number.</summary>
         public override string ConnectionDevice(string device, string main)
         {
-            return string.IsNullOrEmpty(main) ? "N<" + device + ">" : "N<" + device + "/" + main + ">";
+            return string.IsNullOrEmpty(main) ? device : "N<" + device + "/" + main + ">";
         }
 
         /// <summary>"N&lt;ext/main&gt;", "N&lt;ext&gt;" or a plain number: the extension.</summary>

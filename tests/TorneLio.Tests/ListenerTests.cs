@@ -46,8 +46,9 @@ namespace TorneLio.Tests
                 app.Await("EVENT|CALL STATE|1|" + callId + "|RING|NORMAL");
                 app.Await("EVENT|LAMP STATE|263|FLASH");
                 Assert.Contains("|CALLER:5551234", app.Await("EVENT|CALL INFORMATION|1|" + callId + "|"));
-                app.Await("EVENT|DISPLAY|1|" + program.Display(1));
+                string display = app.Await("EVENT|DISPLAY|1|5551234").Substring("EVENT|".Length);
 
+                app.Ask("QUERY RESPONSE|SUCCESS|" + display, "QUERY", "DISPLAY", "1");
                 app.Ask("QUERY RESPONSE|SUCCESS|CALL STATE|1|" + callId + "|RING", "QUERY", "CALL STATE", "1");
                 Assert.Contains("|CALLER:5551234", app.Ask("QUERY RESPONSE|SUCCESS|CALL INFORMATION|1|" + callId + "|", "QUERY", "CALL INFORMATION", "1", callId));
                 app.Ask("QUERY RESPONSE|SUCCESS|LAMP|263|FLASH", "QUERY", "LAMP", "263");
@@ -302,7 +303,8 @@ namespace TorneLio.Tests
 
         /// <summary>
         /// An application of the CTI service protocol: STX fields separated by FS ETX, both ways. Every frame
-        /// received is kept; Await moves a cursor past the frame it finds.
+        /// received is kept; Await looks from the last request sent on, since the events a request causes come in
+        /// no fixed order with its reply and with each other.
         /// </summary>
         private sealed class App : IDisposable
         {
@@ -333,21 +335,16 @@ namespace TorneLio.Tests
                 tcp.GetStream().Write(bytes, 0, bytes.Length);
             }
 
-            /// <summary>
-            /// Sends a frame and returns the next frame that starts with reply; Await then looks from the sending
-            /// on, since the events a request causes may come before or after its reply.
-            /// </summary>
+            /// <summary>Sends a frame and returns the first frame after it that starts with reply.</summary>
             public string Ask(string reply, params string[] fields)
             {
-                int mark = Count;
-                Send(fields);
-                string found = Await(reply);
                 lock (frames)
-                    cursor = mark;
-                return found;
+                    cursor = frames.Count;
+                Send(fields);
+                return Await(reply);
             }
 
-            /// <summary>The next frame that starts with prefix and holds every part; fails after 8 s.</summary>
+            /// <summary>The first frame since the last request that starts with prefix and holds every part; fails after 8 s.</summary>
             public string Await(string prefix, params string[] parts)
             {
                 string found = null;
@@ -359,7 +356,6 @@ namespace TorneLio.Tests
                         if (i < 0)
                             return false;
                         found = frames[i];
-                        cursor = i + 1;
                         return true;
                     }
                 }, 8000, false);

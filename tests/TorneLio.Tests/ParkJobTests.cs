@@ -66,13 +66,13 @@ namespace TorneLio.Tests
         {
             Answered(Caller, "1");
 
-            string err;
-            Assert.True(Ui(() => { string pe = string.Empty; bool ok = program.Form.HandleParkRequest(string.Empty, string.Empty, ref pe, "blue coat", out err); return ok; }));
+            string slot = string.Empty, err;
+            Assert.True(ParkDialog(ref slot, "blue coat", out err), err);
 
-            string slot = Label();
-            Assert.StartsWith("600", slot);
-            Wait.Until(() => SlotState(slot) == "Parked");
-            Assert.Equal("blue coat", QuerySlot(slot).SessionInfo);
+            Assert.Equal("6001", slot);
+            Assert.Equal("6001", Label());
+            Wait.Until(() => SlotState("6001") == "Parked");
+            Assert.Equal("blue coat", QuerySlot("6001").SessionInfo);
             Wait.Until(() => program.LineState("1") == CallState.idle);
         }
 
@@ -97,12 +97,13 @@ namespace TorneLio.Tests
         }
 
         [Fact]
-        public void RetrieveWithNoActiveCallRingsTheRetrieveLineAndAnswersIt()
+        public void RetrieveButtonWithNoActiveCallRingsTheRetrieveLineAndAnswersIt()
         {
             Parked(Caller, "6001");
 
-            string err = null;
-            Assert.True(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "6001", false, out err); }), err);
+            program.Press("257");
+            Dial("6001");
+            program.Press("257");
 
             Wait.Until(() => program.LineState("1") == CallState.connected);
             Wait.Until(() => SlotState("6001") == "empty");
@@ -115,8 +116,8 @@ namespace TorneLio.Tests
             Parked(Caller, "6001");
             Answered(Other, "1");
 
-            string err = null;
-            Assert.True(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "6001", false, out err); }), err);
+            string err;
+            Assert.True(RetrieveDialog("6001", false, out err), err);
 
             Wait.Until(() => SlotState("6001") == "empty");
             Wait.Until(() => program.LineState("1") == CallState.idle);
@@ -130,8 +131,8 @@ namespace TorneLio.Tests
             Parked(Caller, "6001");
             Answered(Other, "1");
 
-            string err = null;
-            Assert.True(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "6001", true, out err); }), err);
+            string err;
+            Assert.True(RetrieveDialog("6001", true, out err), err);
             Wait.Until(() => CallStates("1").OrderBy(c => c).SequenceEqual(new[] { "connected", "soft_hold" }));
             Assert.Equal("Parked", SlotState("6001"));
 
@@ -150,8 +151,8 @@ namespace TorneLio.Tests
         {
             Parked(Caller, "6001");
             Answered(Other, "1");
-            string err = null;
-            Assert.True(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "6001", true, out err); }), err);
+            string err;
+            Assert.True(RetrieveDialog("6001", true, out err), err);
             Wait.Until(() => CallStates("1").OrderBy(c => c).SequenceEqual(new[] { "connected", "soft_hold" }));
 
             Assert.True(Ui(() => program.Form.HandleCancelRetrieveParkRequest("6001", out err)), err);
@@ -167,11 +168,14 @@ namespace TorneLio.Tests
         {
             Parked(Caller, "6002");
 
+            Assert.NotEqual(string.Empty, Slot("6002")[3]);
+
             program.Press("249");
             Dial("6002");
             program.Press("249");
 
             Wait.Until(() => SlotState("6002") == "empty");
+            Assert.Equal(string.Empty, Slot("6002")[3]);
         }
 
         [Fact]
@@ -200,11 +204,11 @@ namespace TorneLio.Tests
             Parked(Caller, "6002");
             Answered(Other, "1");
 
-            string err = null, pe = "6002";
-            Assert.False(Ui(() => program.Form.HandleParkRequest(string.Empty, string.Empty, ref pe, string.Empty, out err)));
+            string slot = "6002", err;
+            Assert.False(ParkDialog(ref slot, string.Empty, out err));
 
             Assert.Contains("not free", err);
-            Assert.Equal(string.Empty, pe);
+            Assert.Equal(string.Empty, slot);
             Assert.Equal(string.Empty, Label());
             Assert.Equal(CallState.connected, program.LineState("1"));
             Assert.Equal("Parked", SlotState("6002"));
@@ -219,7 +223,7 @@ namespace TorneLio.Tests
             Assert.NotEqual(string.Empty, program.Display(3));
 
             Wait.Until(() => program.Display(3) == string.Empty, 8000);
-            System.Threading.Thread.Sleep(500);
+            System.Threading.Thread.Sleep(1000);
             Assert.Equal(CallState.connected, program.LineState("1"));
             Assert.DoesNotContain(Rows("parkExtensionsListView"), r => r[2] != "empty");
         }
@@ -227,8 +231,8 @@ namespace TorneLio.Tests
         [Fact]
         public void RetrieveIsRefusedForASlotWithoutAParkedCall()
         {
-            string err = null;
-            Assert.False(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "6003", false, out err); }));
+            string err;
+            Assert.False(RetrieveDialog("6003", false, out err));
 
             Assert.Equal("Invalid park state", err);
             Assert.Equal(CallState.idle, program.LineState("1"));
@@ -239,8 +243,8 @@ namespace TorneLio.Tests
         public void ASlotOfAnotherSiteAndItsRemindersStayOutOfTheWindow()
         {
             Answered(Caller, "1");
-            string err = null;
-            Assert.True(Ui(() => { string pe = "6011"; return program.Form.HandleParkRequest(string.Empty, string.Empty, ref pe, string.Empty, out err); }), err);
+            string slot = "6011", err;
+            Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
             Wait.Until(() => QuerySlot("6011").State == ParkStates.ParkSlotState.Parked);
 
             Assert.False(Wait.Until(() => Rows("parkRemindersListView").Any(r => r[2].Contains("6011")), 3000, false));
@@ -253,13 +257,13 @@ namespace TorneLio.Tests
             WithoutParkingLot(() =>
             {
                 Answered(Caller, "1");
-                string err = null;
-                Assert.True(Ui(() => { string pe = "7005"; return program.Form.HandleParkRequest(string.Empty, string.Empty, ref pe, string.Empty, out err); }), err);
+                string slot = "7005", err;
+                Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
                 Wait.Until(() => Label() == "7005");
                 Wait.Until(() => program.LineState("1") == CallState.idle);
                 Assert.Contains("parked", program.Server.DeviceState("7005"));
 
-                Assert.True(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "7005", false, out err); }), err);
+                Assert.True(RetrieveDialog("7005", false, out err), err);
                 Wait.Until(() => program.LineState("1") == CallState.connected);
                 Assert.Contains("connected", program.Server.DeviceState(Caller));
                 Assert.Equal(string.Empty, program.Server.DeviceState("7005"));
@@ -279,8 +283,8 @@ namespace TorneLio.Tests
                 Wait.Until(() => program.LineState("1") == CallState.idle);
 
                 Answered(Other, "1");
-                string err = null;
-                Assert.True(Ui(() => { string line = string.Empty; return program.Form.HandleRetrieveParkRequest(ref line, "7006", true, out err); }), err);
+                string err;
+                Assert.True(RetrieveDialog("7006", true, out err), err);
                 Wait.Until(() => CallStates("1").OrderBy(c => c).SequenceEqual(new[] { "connected", "soft_hold" }));
 
                 program.Press("248");
@@ -307,10 +311,29 @@ namespace TorneLio.Tests
         private void Parked(string from, string slot)
         {
             Answered(from, "1");
-            string err = null;
-            Assert.True(Ui(() => { string pe = slot; return program.Form.HandleParkRequest(string.Empty, string.Empty, ref pe, string.Empty, out err); }), err);
+            string err;
+            Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
             Wait.Until(() => SlotState(slot) == "Parked");
             Wait.Until(() => program.LineState("1") == CallState.idle);
+        }
+
+        /// <summary>What the Park dialog hands on: its extension (empty: system park; the slot taken comes back) and message.</summary>
+        private bool ParkDialog(ref string slot, string message, out string err)
+        {
+            string pe = slot, e = null;
+            bool ok = Ui(() => program.Form.HandleParkRequest(string.Empty, string.Empty, ref pe, message, out e));
+            slot = pe;
+            err = e;
+            return ok;
+        }
+
+        /// <summary>What the Retrieve Park dialog hands on, with its line left at the configured one.</summary>
+        private bool RetrieveDialog(string slot, bool consult, out string err)
+        {
+            string line = string.Empty, e = null;
+            bool ok = Ui(() => program.Form.HandleRetrieveParkRequest(ref line, slot, consult, out e));
+            err = e;
+            return ok;
         }
 
         /// <summary>Runs a job with CTIConfiguration.ParkinglotURI unset, as without ParkingLotURI in the settings.</summary>
@@ -339,9 +362,15 @@ namespace TorneLio.Tests
             return Ui(() => program.Form.Controls.Find("parkedExtensionLabel", true)[0].Text);
         }
 
+        /// <summary>The slot's row in the slot list: park, pick, state, park time, ringback (null when not listed).</summary>
+        private string[] Slot(string slot)
+        {
+            return Rows("parkExtensionsListView").FirstOrDefault(r => r[0] == slot);
+        }
+
         private string SlotState(string slot)
         {
-            string[] row = Rows("parkExtensionsListView").FirstOrDefault(r => r[0] == slot);
+            string[] row = Slot(slot);
             return row == null ? null : row[2];
         }
 

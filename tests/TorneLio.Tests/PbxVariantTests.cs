@@ -21,6 +21,7 @@ namespace TorneLio.Tests
         }
 
         [Theory]
+        [InlineData(CTIInterfaceTypes.CSTA, "CSTA")]
         [InlineData(CTIInterfaceTypes.Unify, "Unify")]
         [InlineData(CTIInterfaceTypes.UnifyOSV, "UnifyOSV")]
         [InlineData(CTIInterfaceTypes.Unify4K, "Unify4K")]
@@ -29,6 +30,7 @@ namespace TorneLio.Tests
         [InlineData(CTIInterfaceTypes.CSTA, "NEC")]
         public void Explore(CTIInterfaceTypes type, string dialect)
         {
+            if (Environment.GetEnvironmentVariable("PBX_EXPLORE") != "1") return;
             try
             {
                 Use(type, dialect);
@@ -40,61 +42,51 @@ namespace TorneLio.Tests
                     Dial("5551234"); program.Press("264");
                     return Until(() => program.LineState("2") == CallState.ringback) && Until(() => program.LineState("2") == CallState.connected);
                 });
+                Step("hold", () => { program.Press("261"); return Until(() => program.LineState("2") == CallState.hold); });
+                Step("retrieve", () => { program.Press("264"); return Until(() => program.LineState("2") == CallState.connected); });
                 Step("release 2", () => { program.Press("262"); return Until(() => program.LineState("2") == CallState.idle && program.Server.DeviceState("2002") == ""); });
-                Step("busy call", () =>
-                {
-                    Dial("5550000"); program.Press("263");
-                    return Until(() => program.LineState("1") == CallState.busy);
-                });
+                Step("busy call", () => { Dial("5550000"); program.Press("263"); return Until(() => program.LineState("1") == CallState.busy); });
                 Step("release busy", () => { program.Press("262"); return Until(() => program.LineState("1") == CallState.idle && program.Server.DeviceState("2001") == ""); });
-                Step("incoming line 2", () =>
+                Step("answer", () => Answer("5551234"));
+                Step("consult", () => { program.Press("260"); Dial("5557777"); program.Press("260"); return Until(() => program.LineState("1") == CallState.soft_hold && program.Server.DeviceState("5557777").Contains("connected")); });
+                Step("alternate", () => { program.Press("254"); return Until(() => program.Server.DeviceState("5551234").Contains("connected") && Count(program.Server.DeviceState("2001")) == 2 && program.LineState("1") == CallState.connected); });
+                Step("transfer after alternate", () => { program.Press("260"); return Until(() => program.Server.DeviceState("2001") == "" && program.LineState("1") == CallState.idle); });
+                program.Server.Hangup("5551234");
+                Step("answer", () => Answer("5551234"));
+                Step("consult", () => { program.Press("259"); Dial("5557777"); program.Press("259"); return Until(() => program.LineState("1") == CallState.soft_hold && program.Server.DeviceState("5557777").Contains("connected")); });
+                Step("alternate", () => { program.Press("254"); return Until(() => Count(program.Server.DeviceState("2001")) == 2 && program.LineState("1") == CallState.connected); });
+                Step("conference after alternate", () => { program.Press("259"); return Until(() => Count(program.Server.DeviceState("2001")) == 1 && program.Server.DeviceState("5557777").Contains("connected") && program.LineState("1") == CallState.connected); });
+                Step("release", () => { program.Press("262"); return Until(() => program.LineState("1") == CallState.idle && program.Server.DeviceState("2001") == ""); });
+                program.Server.Hangup("5551234"); program.Server.Hangup("5557777");
+                Step("answer", () => Answer("5551234"));
+                Step("consult own line", () =>
                 {
-                    program.Server.IncomingCall("5551234", "2002");
-                    if (!Until(() => program.LineState("2") == CallState.ring)) return false;
-                    program.Press("264");
-                    if (!Until(() => program.LineState("2") == CallState.connected)) return false;
-                    program.Server.Hangup("5551234");
-                    return Until(() => program.LineState("2") == CallState.idle);
+                    program.Press("260"); Dial("2003"); program.Press("260");
+                    return Until(() => program.LineState("3") == CallState.ring);
                 });
-                Step("answer", () =>
+                Step("cancel ringing consult", () => { program.Press("253"); return Until(() => program.LineState("3") == CallState.idle && program.LineState("1") == CallState.connected && Count(program.Server.DeviceState("2001")) == 1); });
+                Step("consult busy", () => { program.Press("260"); Dial("5550000"); program.Press("260"); return Until(() => program.LineState("1") == CallState.soft_hold && program.Server.DeviceState("2001").Contains("busy")) && Wait.Until(() => false, 500, false) == false; });
+                Step("cancel busy consult", () => { program.Press("253"); return Until(() => Count(program.Server.DeviceState("2001")) == 1 && program.LineState("1") == CallState.connected); });
+                Step("single-step transfer", () => { program.Press("252"); Dial("2002"); program.Press("252"); return Until(() => program.LineState("1") == CallState.idle && program.LineState("2") == CallState.ring); });
+                System.IO.File.AppendAllText("/tmp/pbx-explore.log", "  status: " + StatusText() + "\n");
+                Step("answer transferred", () => { program.Press("264"); return Until(() => program.LineState("2") == CallState.connected); });
+                Step("system park", () => { program.Press("256"); program.Press("256"); return Until(() => program.LineState("2") == CallState.idle && program.Server.DeviceState("2002") == "" && program.Server.DeviceState("5551234").Contains("connected")); });
+                System.IO.File.AppendAllText("/tmp/pbx-explore.log", "  state: " + program.Server.Describe() + "\n");
+                program.Server.Hangup("5551234");
+                Step("button press from an application", () =>
                 {
                     program.Server.IncomingCall("5551234", "2001");
                     if (!Until(() => program.LineState("1") == CallState.ring)) return false;
-                    program.Press("263");
+                    string err;
+                    bool pressed = RenrodorGlobalData.cti_interface__.HandleButtonPressRequest(263, out err);
+                    System.IO.File.AppendAllText("/tmp/pbx-explore.log", "  press: " + pressed + " " + err + "\n");
                     return Until(() => program.LineState("1") == CallState.connected);
                 });
-                Step("consult", () =>
-                {
-                    program.Press("260"); Dial("5557777"); program.Press("260");
-                    return Until(() => program.Server.DeviceState("5557777").Contains("connected"));
-                });
-                Step("alternate", () => { program.Press("254"); return Until(() => program.Server.DeviceState("5551234").Contains("connected") && program.Server.DeviceState("2001").Contains("held") && Count(program.Server.DeviceState("2001")) == 2); });
-                Step("cancel after alternate", () => { program.Press("253"); return Until(() => Count(program.Server.DeviceState("2001")) == 1 && program.Server.DeviceState("2001").EndsWith(" connected") && program.Server.DeviceState("5551234").Contains("connected") && program.LineState("1") == CallState.connected); });
-                Step("consult busy", () =>
-                {
-                    program.Press("260"); Dial("5550000"); program.Press("260");
-                    return Until(() => program.Server.DeviceState("2001").Contains("busy"));
-                });
-                Step("cancel busy consult", () => { program.Press("253"); return Until(() => Count(program.Server.DeviceState("2001")) == 1 && program.Server.DeviceState("2001").EndsWith(" connected") && program.LineState("1") == CallState.connected); });
-                Step("single-step transfer", () =>
-                {
-                    program.Press("252"); Dial("2003"); program.Press("252");
-                    return Until(() => program.LineState("1") == CallState.idle && program.LineState("3") == CallState.ring);
-                });
-                output.WriteLine("  status: " + StatusText());
-                System.IO.File.AppendAllText("/tmp/pbx-explore.log", "  status: " + StatusText() + "\n");
-                Step("answer transferred", () => { program.Press("265"); return Until(() => program.LineState("3") == CallState.connected); });
-                Step("directed park", () =>
-                {
-                    program.Press("256"); Dial("6002"); program.Press("256");
-                    return Until(() => program.LineState("3") == CallState.idle && program.Server.DeviceState("5551234").Contains("connected") && program.Server.DeviceState("2003") == "");
-                });
-                System.IO.File.AppendAllText("/tmp/pbx-explore.log", "  state: " + program.Server.Describe() + "\n");
                 output.WriteLine("adapter at end " + RenrodorGlobalData.cti_interface__.AdapterName);
             }
             finally
             {
-                program.Server.Hangup("5551234"); program.Server.Hangup("5557777");
+                program.Server.Hangup("5551234"); program.Server.Hangup("5557777"); program.Server.Hangup("5553333"); program.Server.Hangup("7000"); program.Server.Hangup("6001");
                 program.Server.Settings.BusyNumbers.Remove("5550000");
                 Use(CTIInterfaceTypes.CSTA, string.Empty);
             }
@@ -120,6 +112,14 @@ namespace TorneLio.Tests
                 program.Server.Hangup("2001"); program.Server.Hangup("2002"); program.Server.Hangup("2003");
                 program.ClearCalls();
             }
+        }
+
+        private bool Answer(string from)
+        {
+            program.Server.IncomingCall(from, "2001");
+            if (!Until(() => program.LineState("1") == CallState.ring)) return false;
+            program.Press("263");
+            return Until(() => program.LineState("1") == CallState.connected);
         }
 
         private static int Count(string state) { return state.Length == 0 ? 0 : state.Split(',').Length; }

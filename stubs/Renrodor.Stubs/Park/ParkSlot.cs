@@ -7,7 +7,7 @@ namespace Renrodor.Park.Common
     /// <summary>The states of a park slot.</summary>
     public static class ParkStates
     {
-        /// <summary>The stand-in service uses empty for a free slot; AVAILABLE is another spelling of it that callers test.</summary>
+        /// <summary>The stand-in service uses empty for a free slot, as the program's callers test; AVAILABLE is another spelling of it.</summary>
         public enum ParkSlotState
         {
             AVAILABLE,
