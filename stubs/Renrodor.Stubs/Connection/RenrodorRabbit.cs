@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using System.Threading;
 using RabbitMQ.Client;
 using RabbitMQ.Client.Events;
 
@@ -22,8 +21,6 @@ namespace Renrodor.Connection.RenrodorRabbit
     {
         public const string QueueName = "QueueName";
         public const string RoutingKey = "RoutingKey";
-        public const string SubscriberId = "SubscriberId";
-        public const string Port = "Port";
         public const string HostName = "HostName";
         /// <summary>"true" or "false"; the client sends "false" only for port 5672.</summary>
         public const string SslEnabled = "SslEnabled";
@@ -37,10 +34,6 @@ namespace Renrodor.Connection.RenrodorRabbit
         public const string Exchange = "Exchange";
         /// <summary>Optional: the routing key of the CTI server's queue (default RenrodorRabbitLayout.ServerQueue).</summary>
         public const string ServerQueue = "ServerQueue";
-        /// <summary>Optional: milliseconds between connect attempts (default 2000).</summary>
-        public const string RetryInterval = "RetryInterval";
-        /// <summary>Optional: milliseconds one connect attempt may take (default 1500).</summary>
-        public const string ConnectTimeout = "ConnectTimeout";
     }
 
     /// <summary>
@@ -120,23 +113,25 @@ namespace Renrodor.Connection.RenrodorRabbit
     }
 
     /// <summary>
-    /// AMQP client to the broker at HostName:Port (RabbitMQ.Client), laid out as RenrodorRabbitLayout says.
-    /// OpenConnection tries once (bounded by ConnectTimeout) and returns; a link thread then raises OnReconnectSuccess,
-    /// hands each message of the client's queue to IHandleMessage, and after a drop (the broker connection or
-    /// channel closes, or the server ends the link) raises OnDisconnect and reconnects every RetryInterval
-    /// (OnReconnectFail for each failed try) until CloseConnection. All events are raised on the link thread, as the
-    /// socket connection raises them; OnTLSValidateCertificate too, before the success or failure of a TLS attempt.
-    /// CloseConnection raises none.
+    /// AMQP client to the broker at HostName:Port (RabbitMQ.Client), laid out as RenrodorRabbitLayout says; the link
+    /// thread and its events are RenrodorConnectionBase's. The link drops when the broker connection or channel
+    /// closes or the server ends the link; OnTLSValidateCertificate comes before the success or failure of a TLS attempt.
     /// </summary>
-    public sealed class RenrodorRabbitConnection : IRenrodorConnection
+    public sealed class RenrodorRabbitConnection : RenrodorConnectionBase
     {
         /// <summary>One broker connection: its channel and the messages its consumer received.</summary>
-        private sealed class Attempt
+        private sealed class BrokerAttempt : Attempt
         {
             public readonly string Id = Guid.NewGuid().ToString("N");
             public readonly BlockingCollection<string> Inbox = new BlockingCollection<string>();
+            public readonly Target Target;
             public IConnection Connection;
             public IModel Model;
+
+            public BrokerAttempt(Target target)
+            {
+                Target = target;
+            }
 
             /// <summary>Ends the inbox: the link thread takes what is left, then sees the drop.</summary>
             public void End()
@@ -149,19 +144,75 @@ namespace Renrodor.Connection.RenrodorRabbit
                 {
                 }
             }
-        }
 
-        private sealed class Link
-        {
-            public readonly ManualResetEvent Closed = new ManualResetEvent(false);
-            public readonly object SendLock = new object();
-            public Attempt Current;
-            public TLSCertEventArgs Certificate;
-            public volatile bool Up;
-
-            public bool IsClosed
+            public override string Receive()
             {
-                get { return Closed.WaitOne(0); }
+                try
+                {
+                    return Inbox.Take();
+                }
+                catch (InvalidOperationException)
+                {
+                    return null;
+                }
+            }
+
+            public override void Send(string msg)
+            {
+                if (!Publish(RenrodorRabbitLayout.TypeMessage, msg))
+                {
+                    End();
+                }
+            }
+
+            /// <summary>Tells the server the link ends (best effort), then closes the broker connection.</summary>
+            public override void Close()
+            {
+                Publish(RenrodorRabbitLayout.TypeClose, string.Empty);
+                Shut();
+            }
+
+            public override void Shut()
+            {
+                End();
+                if (Connection == null)
+                {
+                    return;
+                }
+                try
+                {
+                    Connection.Close(TimeSpan.FromSeconds(2));
+                }
+                catch (Exception)
+                {
+                    // already closed
+                }
+                try
+                {
+                    Connection.Dispose();
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            public bool Publish(string type, string msg)
+            {
+                try
+                {
+                    lock (SendLock)
+                    {
+                        IBasicProperties props = RenrodorRabbitLayout.Properties(Model, type, Target.RoutingKey, Id);
+                        props.Headers = new Dictionary<string, object> { { RenrodorRabbitLayout.SubscriberHeader, Target.Subscriber ?? string.Empty } };
+                        Model.BasicPublish(Target.Exchange, Target.ServerQueue, false, props, RenrodorRabbitLayout.Encode(msg));
+                    }
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    Trace.WriteLine("RenrodorRabbitConnection: send failed: " + e.Message);
+                    return false;
+                }
             }
         }
 
@@ -177,110 +228,31 @@ namespace Renrodor.Connection.RenrodorRabbit
             public string ServerQueue;
         }
 
-        private readonly IHandleMessage handler__;
-        private readonly RenrodorRabbitConnectionConfiguration config__ = new RenrodorRabbitConnectionConfiguration();
-        private readonly object sync__ = new object();
-        private Link link__;
-        private Target target__;
-
         public RenrodorRabbitConnection(IHandleMessage handler)
+            : base(handler, new RenrodorRabbitConnectionConfiguration())
         {
-            if (handler == null)
-            {
-                throw new ArgumentNullException("handler");
-            }
-            handler__ = handler;
         }
 
-        public event EventHandler OnDisconnect;
-        public event EventHandler OnReconnectFail;
-        public event EventHandler OnReconnectSuccess;
-        public event EventHandler<TLSCertEventArgs> OnTLSValidateCertificate;
-
-        public bool Connected
-        {
-            get
-            {
-                Link link = link__;
-                return link != null && link.Up;
-            }
-        }
-
-        public IConnectionConfiguration ConnectionConfig
-        {
-            get { return config__; }
-        }
-
-        public void OpenConnection()
+        public override void OpenConnection()
         {
             Target target = ReadTarget();
-            Link link = new Link();
-            lock (sync__)
-            {
-                if (link__ != null)
-                {
-                    return;
-                }
-                link__ = link;
-                target__ = target;
-            }
-            Attempt first = TryConnect(link, target);
-            if (first != null)
-            {
-                Attach(link, first);
-            }
-            Thread thread = new Thread(() => Run(link, target, first));
-            thread.IsBackground = true;
-            thread.Name = "RenrodorRabbitConnection " + target.Host + ":" + target.Port + " " + target.Queue;
-            thread.Start();
-        }
-
-        /// <summary>Tells the server the link ends (best effort), then closes the broker connection; raises no event.</summary>
-        public void CloseConnection()
-        {
-            Link link;
-            Target target;
-            lock (sync__)
-            {
-                link = link__;
-                target = target__;
-                link__ = null;
-            }
-            if (link == null)
-            {
-                return;
-            }
-            link.Closed.Set();
-            Attempt attempt;
-            lock (link)
-            {
-                link.Up = false;
-                attempt = link.Current;
-                link.Current = null;
-            }
-            if (attempt != null)
-            {
-                Publish(link, attempt, target, RenrodorRabbitLayout.TypeClose, string.Empty);
-                Shut(attempt);
-            }
+            Open("RenrodorRabbitConnection " + target.Host + ":" + target.Port + " " + target.Queue, link => TryConnect(link, target));
         }
 
         /// <summary>Declares the client's queue and its binding again on the open channel (each connect declares them too).</summary>
-        public void SetupQueue()
+        public override void SetupQueue()
         {
-            Link link = link__;
-            Target target = target__;
-            Attempt attempt = link == null ? null : link.Current;
-            if (attempt == null || target == null)
+            BrokerAttempt attempt = (BrokerAttempt)Current;
+            if (attempt == null)
             {
                 Trace.WriteLine("RenrodorRabbitConnection: not connected, the queue is declared at the next connect");
                 return;
             }
             try
             {
-                lock (link.SendLock)
+                lock (attempt.SendLock)
                 {
-                    RenrodorRabbitLayout.DeclareQueue(attempt.Model, target.Exchange, target.Queue, target.RoutingKey);
+                    RenrodorRabbitLayout.DeclareQueue(attempt.Model, attempt.Target.Exchange, attempt.Target.Queue, attempt.Target.RoutingKey);
                 }
             }
             catch (Exception e)
@@ -290,141 +262,23 @@ namespace Renrodor.Connection.RenrodorRabbit
             }
         }
 
-        public void Send(string msg)
-        {
-            Link link = link__;
-            Target target = target__;
-            Attempt attempt = link == null ? null : link.Current;
-            if (attempt == null || !link.Up)
-            {
-                Trace.WriteLine("RenrodorRabbitConnection: not connected, message dropped");
-                return;
-            }
-            if (!Publish(link, attempt, target, RenrodorRabbitLayout.TypeMessage, msg))
-            {
-                attempt.End();
-            }
-        }
-
-        private bool Publish(Link link, Attempt attempt, Target target, string type, string msg)
-        {
-            try
-            {
-                lock (link.SendLock)
-                {
-                    IBasicProperties props = RenrodorRabbitLayout.Properties(attempt.Model, type, target.RoutingKey, attempt.Id);
-                    props.Headers = new Dictionary<string, object> { { RenrodorRabbitLayout.SubscriberHeader, target.Subscriber ?? string.Empty } };
-                    attempt.Model.BasicPublish(target.Exchange, target.ServerQueue, false, props, RenrodorRabbitLayout.Encode(msg));
-                }
-                return true;
-            }
-            catch (Exception e)
-            {
-                Trace.WriteLine("RenrodorRabbitConnection: send failed: " + e.Message);
-                return false;
-            }
-        }
-
-        private void Run(Link link, Target target, Attempt attempt)
-        {
-            while (true)
-            {
-                RaiseCertificate(link);
-                if (attempt != null)
-                {
-                    if (!Attach(link, attempt))
-                    {
-                        return;
-                    }
-                    Raise(link, OnReconnectSuccess);
-                    ReadLoop(link, attempt);
-                    lock (link)
-                    {
-                        link.Up = false;
-                        if (link.Current == attempt)
-                        {
-                            link.Current = null;
-                        }
-                    }
-                    Shut(attempt);
-                    if (link.IsClosed)
-                    {
-                        return;
-                    }
-                    Raise(link, OnDisconnect);
-                }
-                else
-                {
-                    Raise(link, OnReconnectFail);
-                }
-                if (link.Closed.WaitOne(Setting(RenrodorRabbitConnectionConfiguration.RetryInterval, 2000)))
-                {
-                    return;
-                }
-                attempt = TryConnect(link, target);
-            }
-        }
-
-        private void ReadLoop(Link link, Attempt attempt)
-        {
-            while (!link.IsClosed)
-            {
-                string msg;
-                try
-                {
-                    msg = attempt.Inbox.Take();
-                }
-                catch (InvalidOperationException)
-                {
-                    return;
-                }
-                if (link.IsClosed)
-                {
-                    return;
-                }
-                try
-                {
-                    handler__.HandleMessage(msg);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("RenrodorRabbitConnection: message handler failed: " + e.Message);
-                }
-            }
-        }
-
-        private static bool Attach(Link link, Attempt attempt)
-        {
-            lock (link)
-            {
-                if (link.IsClosed)
-                {
-                    Shut(attempt);
-                    return false;
-                }
-                link.Current = attempt;
-                link.Up = true;
-                return true;
-            }
-        }
-
         /// <summary>
         /// Connects, declares the client's queue, consumes it into the attempt's inbox and tells the server that a
         /// link starts (open); null when any step fails.
         /// </summary>
         private Attempt TryConnect(Link link, Target target)
         {
-            Attempt attempt = new Attempt();
+            BrokerAttempt attempt = new BrokerAttempt(target);
             try
             {
-                int timeout = Setting(RenrodorRabbitConnectionConfiguration.ConnectTimeout, 1500);
+                int timeout = ConnectTimeout;
                 ConnectionFactory factory = new ConnectionFactory
                 {
                     HostName = target.Host,
                     Port = target.Port,
-                    UserName = config__.GetProperty(RenrodorRabbitConnectionConfiguration.UserName) ?? ConnectionFactory.DefaultUser,
-                    Password = config__.GetProperty(RenrodorRabbitConnectionConfiguration.Password) ?? ConnectionFactory.DefaultPass,
-                    VirtualHost = config__.GetProperty(RenrodorRabbitConnectionConfiguration.VirtualHost) ?? ConnectionFactory.DefaultVHost,
+                    UserName = Property(RenrodorRabbitConnectionConfiguration.UserName) ?? ConnectionFactory.DefaultUser,
+                    Password = Property(RenrodorRabbitConnectionConfiguration.Password) ?? ConnectionFactory.DefaultPass,
+                    VirtualHost = Property(RenrodorRabbitConnectionConfiguration.VirtualHost) ?? ConnectionFactory.DefaultVHost,
                     RequestedConnectionTimeout = TimeSpan.FromMilliseconds(timeout),
                     SocketReadTimeout = TimeSpan.FromMilliseconds(Math.Max(timeout, 5000)),
                     ContinuationTimeout = TimeSpan.FromMilliseconds(Math.Max(timeout, 5000)),
@@ -484,7 +338,7 @@ namespace Renrodor.Connection.RenrodorRabbit
                     }
                 };
                 attempt.Model.BasicConsume(target.Queue, true, consumer);
-                if (!Publish(link, attempt, target, RenrodorRabbitLayout.TypeOpen, string.Empty))
+                if (!attempt.Publish(RenrodorRabbitLayout.TypeOpen, string.Empty))
                 {
                     throw new InvalidOperationException("cannot publish to the broker");
                 }
@@ -493,109 +347,39 @@ namespace Renrodor.Connection.RenrodorRabbit
             catch (Exception e)
             {
                 Trace.WriteLine(string.Format("RenrodorRabbitConnection: cannot connect to {0}:{1}: {2}", target.Host, target.Port, e.Message));
-                Shut(attempt);
+                attempt.Shut();
                 return null;
-            }
-        }
-
-        private static void Shut(Attempt attempt)
-        {
-            attempt.End();
-            IConnection connection = attempt.Connection;
-            if (connection == null)
-            {
-                return;
-            }
-            try
-            {
-                connection.Close(TimeSpan.FromSeconds(2));
-            }
-            catch (Exception)
-            {
-                // already closed
-            }
-            try
-            {
-                connection.Dispose();
-            }
-            catch (Exception)
-            {
             }
         }
 
         private Target ReadTarget()
         {
             Target target = new Target();
-            target.Host = (config__.GetProperty(RenrodorRabbitConnectionConfiguration.HostName) ?? string.Empty).Trim();
+            target.Host = (Property(RenrodorRabbitConnectionConfiguration.HostName) ?? string.Empty).Trim();
             if (target.Host.Length == 0)
             {
                 throw new InvalidOperationException("the RabbitMQ connection has no HostName");
             }
-            if (!int.TryParse(config__.GetProperty(RenrodorRabbitConnectionConfiguration.Port), NumberStyles.Integer, CultureInfo.InvariantCulture, out target.Port) || target.Port <= 0 || target.Port > 65535)
+            if (!int.TryParse(Property(RenrodorRabbitConnectionConfiguration.Port), NumberStyles.Integer, CultureInfo.InvariantCulture, out target.Port) || target.Port <= 0 || target.Port > 65535)
             {
                 throw new InvalidOperationException("the RabbitMQ connection has no valid Port");
             }
-            target.Queue = (config__.GetProperty(RenrodorRabbitConnectionConfiguration.QueueName) ?? string.Empty).Trim();
+            target.Queue = (Property(RenrodorRabbitConnectionConfiguration.QueueName) ?? string.Empty).Trim();
             if (target.Queue.Length == 0)
             {
                 throw new InvalidOperationException("the RabbitMQ connection has no QueueName");
             }
-            target.RoutingKey = (config__.GetProperty(RenrodorRabbitConnectionConfiguration.RoutingKey) ?? string.Empty).Trim();
+            target.RoutingKey = (Property(RenrodorRabbitConnectionConfiguration.RoutingKey) ?? string.Empty).Trim();
             if (target.RoutingKey.Length == 0)
             {
                 target.RoutingKey = target.Queue;
             }
-            target.Subscriber = (config__.GetProperty(RenrodorRabbitConnectionConfiguration.SubscriberId) ?? target.RoutingKey).Trim();
+            target.Subscriber = (Property(RenrodorRabbitConnectionConfiguration.SubscriberId) ?? target.RoutingKey).Trim();
             bool ssl;
-            target.Ssl = bool.TryParse(config__.GetProperty(RenrodorRabbitConnectionConfiguration.SslEnabled), out ssl) ? ssl : target.Port != 5672;
-            target.Exchange = config__.GetProperty(RenrodorRabbitConnectionConfiguration.Exchange) ?? RenrodorRabbitLayout.Exchange;
-            target.ServerQueue = config__.GetProperty(RenrodorRabbitConnectionConfiguration.ServerQueue) ?? RenrodorRabbitLayout.ServerQueue;
+            target.Ssl = bool.TryParse(Property(RenrodorRabbitConnectionConfiguration.SslEnabled), out ssl) ? ssl : target.Port != 5672;
+            target.Exchange = Property(RenrodorRabbitConnectionConfiguration.Exchange) ?? RenrodorRabbitLayout.Exchange;
+            target.ServerQueue = Property(RenrodorRabbitConnectionConfiguration.ServerQueue) ?? RenrodorRabbitLayout.ServerQueue;
             return target;
-        }
-
-        private void RaiseCertificate(Link link)
-        {
-            TLSCertEventArgs args;
-            lock (link)
-            {
-                args = link.Certificate;
-                link.Certificate = null;
-            }
-            EventHandler<TLSCertEventArgs> handler = OnTLSValidateCertificate;
-            if (args == null || handler == null || link.IsClosed)
-            {
-                return;
-            }
-            try
-            {
-                handler(this, args);
-            }
-            catch (Exception e)
-            {
-                Trace.WriteLine("RenrodorRabbitConnection: event handler failed: " + e.Message);
-            }
-        }
-
-        private void Raise(Link link, EventHandler handler)
-        {
-            if (handler == null || link.IsClosed)
-            {
-                return;
-            }
-            try
-            {
-                handler(this, EventArgs.Empty);
-            }
-            catch (Exception e)
-            {
-                Trace.WriteLine("RenrodorRabbitConnection: event handler failed: " + e.Message);
-            }
-        }
-
-        private int Setting(string key, int fallback)
-        {
-            int value;
-            return int.TryParse(config__.GetProperty(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) && value > 0 ? value : fallback;
         }
     }
 }

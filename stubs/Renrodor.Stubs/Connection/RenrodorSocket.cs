@@ -6,20 +6,13 @@ using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace Renrodor.Connection.RenrodorSocket
 {
     /// <summary>Settings of a socket connection. SubscriberId is kept but not sent: the CTI session names the client.</summary>
     public class RenrodorSocketConnectionConfiguration : RenrodorConnectionConfiguration
     {
-        public const string SubscriberId = "SubscriberId";
         public const string ServerIP = "ServerIP";
-        public const string Port = "Port";
-        /// <summary>Optional: milliseconds between connect attempts (default 2000).</summary>
-        public const string RetryInterval = "RetryInterval";
-        /// <summary>Optional: milliseconds one connect attempt may take (default 1500).</summary>
-        public const string ConnectTimeout = "ConnectTimeout";
     }
 
     /// <summary>The framing on the wire: each message is a 4-byte big-endian length, then that many bytes of UTF-8 text.</summary>
@@ -87,296 +80,96 @@ namespace Renrodor.Connection.RenrodorSocket
     }
 
     /// <summary>
-    /// TCP client to ServerIP:Port. OpenConnection tries once (bounded by ConnectTimeout) and returns; a link
-    /// thread then raises OnReconnectSuccess, reads messages and hands each to IHandleMessage, and after a drop
-    /// raises OnDisconnect and reconnects every RetryInterval (OnReconnectFail for each failed try) until
-    /// CloseConnection. All events are raised on the link thread; CloseConnection raises none.
+    /// TCP client to ServerIP:Port, one SocketFraming message after another; the link thread and its events are
+    /// RenrodorConnectionBase's. This transport has no TLS: OnTLSValidateCertificate is never raised.
     /// </summary>
-    public sealed class RenrodorSocketConnection : IRenrodorConnection
+    public sealed class RenrodorSocketConnection : RenrodorConnectionBase
     {
-        private sealed class Link
+        private sealed class SocketAttempt : Attempt
         {
-            public readonly ManualResetEvent Closed = new ManualResetEvent(false);
-            public readonly object SendLock = new object();
-            public TcpClient Client;
-            public NetworkStream Stream;
-            public volatile bool Up;
+            private readonly TcpClient client__;
+            private readonly NetworkStream stream__;
 
-            public bool IsClosed
+            public SocketAttempt(TcpClient client)
             {
-                get { return Closed.WaitOne(0); }
+                client__ = client;
+                stream__ = client.GetStream();
+            }
+
+            public override string Receive()
+            {
+                try
+                {
+                    return SocketFraming.Read(stream__);
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
+
+            public override void Send(string msg)
+            {
+                byte[] frame = SocketFraming.Encode(msg);
+                lock (SendLock)
+                {
+                    try
+                    {
+                        stream__.Write(frame, 0, frame.Length);
+                    }
+                    catch (Exception e)
+                    {
+                        Trace.WriteLine("RenrodorSocketConnection: send failed: " + e.Message);
+                        Shut();
+                    }
+                }
+            }
+
+            public override void Shut()
+            {
+                client__.Close();
             }
         }
-
-        private readonly IHandleMessage handler__;
-        private readonly RenrodorSocketConnectionConfiguration config__ = new RenrodorSocketConnectionConfiguration();
-        private readonly object sync__ = new object();
-        private Link link__;
 
         public RenrodorSocketConnection(IHandleMessage handler)
+            : base(handler, new RenrodorSocketConnectionConfiguration())
         {
-            if (handler == null)
-            {
-                throw new ArgumentNullException("handler");
-            }
-            handler__ = handler;
         }
 
-        public event EventHandler OnDisconnect;
-        public event EventHandler OnReconnectFail;
-        public event EventHandler OnReconnectSuccess;
-        /// <summary>Never raised: this transport has no TLS.</summary>
-        public event EventHandler<TLSCertEventArgs> OnTLSValidateCertificate
+        public override void OpenConnection()
         {
-            add { }
-            remove { }
-        }
-
-        public bool Connected
-        {
-            get
-            {
-                Link link = link__;
-                return link != null && link.Up;
-            }
-        }
-
-        public IConnectionConfiguration ConnectionConfig
-        {
-            get { return config__; }
-        }
-
-        public void OpenConnection()
-        {
-            string host = config__.GetProperty(RenrodorSocketConnectionConfiguration.ServerIP);
+            string host = Property(RenrodorSocketConnectionConfiguration.ServerIP);
             int port;
             if (string.IsNullOrWhiteSpace(host))
             {
                 throw new InvalidOperationException("the socket connection has no ServerIP");
             }
-            if (!int.TryParse(config__.GetProperty(RenrodorSocketConnectionConfiguration.Port), NumberStyles.Integer, CultureInfo.InvariantCulture, out port) || port <= 0 || port > 65535)
+            if (!int.TryParse(Property(RenrodorSocketConnectionConfiguration.Port), NumberStyles.Integer, CultureInfo.InvariantCulture, out port) || port <= 0 || port > 65535)
             {
                 throw new InvalidOperationException("the socket connection has no valid Port");
             }
-            Link link = new Link();
-            lock (sync__)
-            {
-                if (link__ != null)
-                {
-                    return;
-                }
-                link__ = link;
-            }
             host = host.Trim();
-            TcpClient first = TryConnect(host, port);
-            if (first != null)
-            {
-                Attach(link, first);
-            }
-            Thread thread = new Thread(() => Run(link, host, port, first));
-            thread.IsBackground = true;
-            thread.Name = "RenrodorSocketConnection " + host + ":" + port;
-            thread.Start();
+            Open("RenrodorSocketConnection " + host + ":" + port, link => TryConnect(host, port));
         }
 
-        public void CloseConnection()
-        {
-            Link link;
-            lock (sync__)
-            {
-                link = link__;
-                link__ = null;
-            }
-            if (link == null)
-            {
-                return;
-            }
-            link.Closed.Set();
-            lock (link)
-            {
-                link.Up = false;
-                if (link.Client != null)
-                {
-                    link.Client.Close();
-                }
-            }
-        }
-
-        /// <summary>A socket has no queue to set up.</summary>
-        public void SetupQueue()
-        {
-        }
-
-        public void Send(string msg)
-        {
-            Link link = link__;
-            if (link == null || !link.Up)
-            {
-                Trace.WriteLine("RenrodorSocketConnection: not connected, message dropped");
-                return;
-            }
-            byte[] frame = SocketFraming.Encode(msg);
-            lock (link.SendLock)
-            {
-                NetworkStream stream;
-                lock (link)
-                {
-                    stream = link.Stream;
-                }
-                if (stream == null)
-                {
-                    return;
-                }
-                try
-                {
-                    stream.Write(frame, 0, frame.Length);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("RenrodorSocketConnection: send failed: " + e.Message);
-                    lock (link)
-                    {
-                        if (link.Client != null)
-                        {
-                            link.Client.Close();
-                        }
-                    }
-                }
-            }
-        }
-
-        private void Run(Link link, string host, int port, TcpClient client)
-        {
-            while (true)
-            {
-                if (client != null)
-                {
-                    if (!Attach(link, client))
-                    {
-                        return;
-                    }
-                    Raise(link, OnReconnectSuccess);
-                    ReadLoop(link, client);
-                    lock (link)
-                    {
-                        link.Up = false;
-                        link.Client = null;
-                        link.Stream = null;
-                    }
-                    client.Close();
-                    if (link.IsClosed)
-                    {
-                        return;
-                    }
-                    Raise(link, OnDisconnect);
-                }
-                else
-                {
-                    Raise(link, OnReconnectFail);
-                }
-                if (link.Closed.WaitOne(Setting(RenrodorSocketConnectionConfiguration.RetryInterval, 2000)))
-                {
-                    return;
-                }
-                client = TryConnect(host, port);
-            }
-        }
-
-        private void ReadLoop(Link link, TcpClient client)
-        {
-            NetworkStream stream;
-            try
-            {
-                stream = client.GetStream();
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            while (!link.IsClosed)
-            {
-                string msg;
-                try
-                {
-                    msg = SocketFraming.Read(stream);
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-                if (msg == null || link.IsClosed)
-                {
-                    return;
-                }
-                try
-                {
-                    handler__.HandleMessage(msg);
-                }
-                catch (Exception e)
-                {
-                    Trace.WriteLine("RenrodorSocketConnection: message handler failed: " + e.Message);
-                }
-            }
-        }
-
-        private static bool Attach(Link link, TcpClient client)
-        {
-            lock (link)
-            {
-                if (link.IsClosed)
-                {
-                    client.Close();
-                    return false;
-                }
-                link.Client = client;
-                link.Stream = client.GetStream();
-                link.Up = true;
-                return true;
-            }
-        }
-
-        private TcpClient TryConnect(string host, int port)
+        private Attempt TryConnect(string host, int port)
         {
             TcpClient client = new TcpClient();
             try
             {
                 IAsyncResult ar = client.BeginConnect(host, port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(Setting(RenrodorSocketConnectionConfiguration.ConnectTimeout, 1500)))
+                if (ar.AsyncWaitHandle.WaitOne(ConnectTimeout))
                 {
-                    client.Close();
-                    return null;
+                    client.EndConnect(ar);
+                    client.NoDelay = true;
+                    return new SocketAttempt(client);
                 }
-                client.EndConnect(ar);
-                client.NoDelay = true;
-                return client;
             }
             catch (Exception)
             {
-                client.Close();
-                return null;
             }
-        }
-
-        private void Raise(Link link, EventHandler handler)
-        {
-            if (handler == null || link.IsClosed)
-            {
-                return;
-            }
-            try
-            {
-                handler(this, EventArgs.Empty);
-            }
-            catch (Exception e)
-            {
-                Trace.WriteLine("RenrodorSocketConnection: event handler failed: " + e.Message);
-            }
-        }
-
-        private int Setting(string key, int fallback)
-        {
-            int value;
-            return int.TryParse(config__.GetProperty(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) && value > 0 ? value : fallback;
+            client.Close();
+            return null;
         }
     }
 }
