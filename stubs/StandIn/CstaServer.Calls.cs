@@ -409,7 +409,7 @@ namespace StandIn
                 throw Fault.Busy("a call is already parked at " + to);
             }
             Drop(leg);
-            Leg park = ParkAt(call, to, destination.IsPark);
+            Leg park = ParkAt(call, to, false);
             CheckCall(call, leg.Device);
             return new ParkCallResponse { ParkedTo = ConnOf(park) };
         }

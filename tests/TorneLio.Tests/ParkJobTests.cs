@@ -257,16 +257,16 @@ namespace TorneLio.Tests
             WithoutParkingLot(() =>
             {
                 Answered(Caller, "1");
-                string slot = "7005", err;
+                string slot = "6001", err;
                 Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
-                Wait.Until(() => Label() == "7005");
+                Wait.Until(() => Label() == "6001");
                 Wait.Until(() => program.LineState("1") == CallState.idle);
-                Assert.Contains("parked", program.Server.DeviceState("7005"));
+                Assert.Contains("parked", program.Server.DeviceState("6001"));
 
-                Assert.True(RetrieveDialog("7005", false, out err), err);
+                Assert.True(RetrieveDialog("6001", false, out err), err);
                 Wait.Until(() => program.LineState("1") == CallState.connected);
                 Assert.Contains("connected", program.Server.DeviceState(Caller));
-                Assert.Equal(string.Empty, program.Server.DeviceState("7005"));
+                Assert.Equal(string.Empty, program.Server.DeviceState("6001"));
             });
         }
 
