@@ -475,9 +475,14 @@ namespace TorneLio
 
                     int iMsg;
                     string sMsg = buffer__.Substring(0, 3);
-                    // The first three characters must be digits. Otherwise int.Parse throws, the
-                    // exception is logged below, and buffer__ keeps the bad text.
-                    iMsg = int.Parse(sMsg);
+                    // The first three characters must be digits. Otherwise the error is logged and
+                    // the buffered text is discarded, so later reads can still be parsed.
+                    if (!int.TryParse(sMsg, out iMsg))
+                    {
+                        log.Error(string.Format("ParseRequest: invalid length prefix {0}", sMsg));
+                        buffer__ = string.Empty;
+                        break;
+                    }
                     if (iMsg > 0)
                     {
                         // The body is read from index 4, which skips one character after the
