@@ -336,6 +336,9 @@ namespace TorneLio
                             // find that row.
                             if (tmpAddressId.Equals(addressId))
                             {
+                                tmpCallType = RenrodorApplicationClientBase.CallType.normal;
+                                tmpCallState = RenrodorApplicationClientBase.CallState.unknown;
+                                tmpCallReason = RenrodorApplicationClientBase.CallReason.normal;
                                 // Enum.TryParse sets its out value to the enum default when it
                                 // fails, so each failed parse is reset to an explicit fallback.
                                 // TryParse also accepts numeric text and names that differ only in
@@ -377,6 +380,9 @@ namespace TorneLio
                         tmpAddressId = item.SubItems[4].Text;
                         if (tmpAddressId.Equals(addressId))
                         {
+                            tmpCallType = RenrodorApplicationClientBase.CallType.normal;
+                            tmpCallState = RenrodorApplicationClientBase.CallState.unknown;
+                            tmpCallReason = RenrodorApplicationClientBase.CallReason.normal;
                             if ((!string.IsNullOrEmpty(item.SubItems[2].Text) && 
                                 (!Enum.TryParse<RenrodorApplicationClientBase.CallType>(item.SubItems[2].Text, out tmpCallType))))
                             {
