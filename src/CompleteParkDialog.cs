@@ -48,8 +48,9 @@ namespace TorneLio
     {
       try
       {
-        // clear park message.
+        // clear park message and result.
         parkMessage__ = String.Empty;
+        result__ = DialogResult.Cancel;
 
         // show modal message dialog
         dlg__ = new CompleteParkDialog();
