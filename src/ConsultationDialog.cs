@@ -48,8 +48,9 @@ namespace TorneLio
     {
       try
       {
-        // clear destination.
+        // clear destination and result.
         destination__ = String.Empty;
+        result__ = DialogResult.Cancel;
 
         // show modal message dialog
         dlg__ = new ConsultationDialog();
@@ -159,7 +160,7 @@ namespace TorneLio
       // 
       // buttonOK
       // 
-      this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+      this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.None;
       this.buttonOK.Location = new System.Drawing.Point(95, 72);
       this.buttonOK.Name = "buttonOK";
       this.buttonOK.Size = new System.Drawing.Size(75, 23);
