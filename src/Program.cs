@@ -33,10 +33,9 @@ namespace TorneLio
                 log.Debug(string.Format("RunningInstance: process[{0}] name = '{1}'", process.Id.ToString(), process.ProcessName));
                 if (process.Id != current_process.Id)
                 {
-                    // This compares this assembly's path with the current process's own main
-                    // module, not with the candidate's, so the check does not depend on which
-                    // process matched.
-                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == current_process.MainModule.FileName)
+                    // This compares this assembly's path with the candidate process's main
+                    // module, so only a process started from the same file matches.
+                    if (Assembly.GetExecutingAssembly().Location.Replace("/", "\\") == process.MainModule.FileName)
                     {
                         return process;
                     }
