@@ -25,8 +25,8 @@ namespace TorneLio
         /// </summary>
         private static string reasonCode__;
         /// <summary>
-        /// Starts as Cancel, but nothing in DoModal resets it, so a later call returns whatever the
-        /// previous dialog left here unless a button handler sets it again.
+        /// Reset to Cancel at the start of each DoModal call, so a call returns Cancel unless a
+        /// button handler sets it again during that call.
         /// </summary>
         private static System.Windows.Forms.DialogResult result__ = System.Windows.Forms.DialogResult.Cancel;
 
@@ -64,6 +64,7 @@ namespace TorneLio
                 // Cleared before the dialog is built so a stale code from an earlier call is never
                 // reported.
                 reasonCode__ = string.Empty;
+				result__ = System.Windows.Forms.DialogResult.Cancel;
 				dlg__ = new ReasonCodesListDialog();
 
 				if (!string.IsNullOrEmpty(title))
@@ -96,8 +97,8 @@ namespace TorneLio
 			{
 				log.Error(string.Format("DoModal: {0} = {1}", exc.GetType().ToString(), exc.Message));
 			}
-			// Also returned when an exception was logged, in which case it holds the value from
-			// the last button press.
+			// Also returned when an exception was logged, in which case it holds Cancel unless
+			// a button press in this call set it.
 			return result__;
 		}
 
