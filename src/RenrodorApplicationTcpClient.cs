@@ -202,7 +202,14 @@ namespace TorneLio
                         log.Debug(string.Format("MessageHandler: received message '{0}'", output));
                         ServerScopeForm.Trace(ServerScopeForm.TraceType.fromClient_, output);
                         // Runs on the socket callback thread, not the UI thread.
-                        this.ClientProtocol.ParseRequest(this, received_message);
+                        try
+                        {
+                            this.ClientProtocol.ParseRequest(this, received_message);
+                        }
+                        catch (Exception pe)
+                        {
+                            log.Error(string.Format("MessageHandler: {0} = {1}", pe.GetType().ToString(), pe.Message));
+                        }
                     }
                     log.Debug("MessageHandler: wait for messages from client...");
                     this.stringBuilder__.Clear();
