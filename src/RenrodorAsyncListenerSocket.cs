@@ -24,7 +24,7 @@ namespace TorneLio
 
         /// <summary>
         /// Shared by the accept callback, which runs on a thread-pool thread, and by the Send
-        /// methods. The shown code takes no lock around it.
+        /// methods. Changes lock the list itself, and broadcasts iterate over a locked copy.
         /// </summary>
         private static List<IRenrodorApplicationClientInterface> clients__ = new List<IRenrodorApplicationClientInterface>();
 
@@ -47,12 +47,15 @@ namespace TorneLio
         /// </summary>
         public static void OnConnectRequest(IAsyncResult ar)
         {
+            Socket socket = (Socket)ar.AsyncState;
+            Socket client = null;
+            RenrodorApplicationTcpClient c = null;
+            bool clientStarted = false;
             try
             {
                 log.Debug("OnConnectRequest()");
 
-                Socket socket = (Socket)ar.AsyncState;
-                Socket client = socket.EndAccept(ar);
+                client = socket.EndAccept(ar);
 
                 IRenrodorApplicationMessageProtocol messageProtocol = null;
 
@@ -81,8 +84,9 @@ namespace TorneLio
                 }
 
                 log.Debug(string.Format("OnConnectRequest: create new client '{0}'", client.LocalEndPoint.ToString()));
-                RenrodorApplicationTcpClient c = new RenrodorApplicationTcpClient(client, messageProtocol, BufferSize_);
+                c = new RenrodorApplicationTcpClient(client, messageProtocol, BufferSize_);
                 
+                lock (clients__)
                 if (clients__.Count > 0){
                     log.Debug(string.Format("OnConnectRequest: number of clients connected = {0}", clients__.Count.ToString()));
                     bool cleared = false;
@@ -129,23 +133,46 @@ namespace TorneLio
                 // Receiving starts only after the client is in the list, so broadcasts can reach
                 // it as soon as it begins talking.
                 c.WaitForMessage();
+                clientStarted = true;
                 
                 log.Debug("OnConnectRequest: wait for client to connect...");
-                // Accepting resumes only here, after the new client is set up. If any step above
-                // throws, the catch below logs it and no further BeginAccept is issued, so the
-                // listener stops taking connections.
+                // Accepting resumes here, after the new client is set up. If any step above
+                // throws, the catch below logs it, closes a client that was not started, and
+                // issues BeginAccept again.
                 socket.BeginAccept(new AsyncCallback(OnConnectRequest), socket);
             }
             catch (Exception e)
             {
                 log.Error(string.Format("OnConnectRequest: {0} = {1}", 
                                         e.GetType().ToString(), e.Message));
+                if (!clientStarted)
+                {
+                    if (c != null) { RemoveClientFromList(c); }
+                    if (client != null) { client.Close(); }
+                }
+                try
+                {
+                    socket.BeginAccept(new AsyncCallback(OnConnectRequest), socket);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(string.Format("OnConnectRequest: {0} = {1}",
+                                            ex.GetType().ToString(), ex.Message));
+                }
             }
         }
 
         public static void AddClient(IRenrodorApplicationClientInterface client)
         {
-            clients__.Add(client);
+            lock (clients__) { clients__.Add(client); }
+        }
+
+        private static List<IRenrodorApplicationClientInterface> ClientsSnapshot()
+        {
+            lock (clients__)
+            {
+                return new List<IRenrodorApplicationClientInterface>(clients__);
+            }
         }
 
         /// <summary>
@@ -207,7 +234,7 @@ namespace TorneLio
         {
             try
             {
-                clients__.Clear();
+                lock (clients__) { clients__.Clear(); }
             }
             catch (Exception e)
             {
@@ -225,7 +252,7 @@ namespace TorneLio
             try
             {
                 log.Debug(string.Format("RemoveClientFromList({0})", client.Id));
-                clients__.Remove(client);
+                lock (clients__) { clients__.Remove(client); }
             }
             catch (Exception e)
             {
@@ -242,8 +269,8 @@ namespace TorneLio
 
                 // Each broadcast below follows the same pattern: one exception from any client
                 // ends the loop, so later clients miss that event, and the error is only logged.
-                // Changing the list during the loop also throws and is handled the same way.
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                // The loop runs over a copy, so changes to the list during it do not affect it.
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendAgentState: send agent state to client[{0}].name='{1}' agentState={2}",
                                                 client.Id, client.Name, agentState.ToString()));
@@ -271,7 +298,7 @@ namespace TorneLio
             {
                 log.Debug(string.Format("SendLampState(lampNo={0},state={1})", lampNo, lampState.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendLampState: send lamp state to client[{0}].name='{1}' lamp[{2}={3}",
                                                 client.Id, client.Name, lampNo, lampState.ToString()));
@@ -308,7 +335,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendCallInformation(lineId={0},callId={1},callInfo={2})",
                                             addressId, callId, callInfo.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendCallInformation: send call information event to client[{0}].name='{1}' call[address={2},call={3}]",
                                     client.Id, client.Name, addressId, callId));
@@ -336,7 +363,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendParkSlotEvent(parkAddress={0},state={1})",
                             parkSlot.ParkAddress, parkSlot.State.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format(
                         "SendParkSlotEvent: send parkslot event to client[{0}].name='{1}' parkslot[address={2}].state={3}",
@@ -370,7 +397,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendCallReason(lineId={0},callId={1},reason={2})",
                                         addressId, callId, callReason.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendCallReason: send call reason event to client[{0}].name='{1}' call[address={2},call={3}].reason={4}",
                                             client.Id, client.Name, addressId, callId, callReason.ToString()));
@@ -405,7 +432,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendCallState(lineId={0},callId={1},state={2},reason={3})",
                                         addressId, callId, callState.ToString(), callReason.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendCallState: send call state event to client[{0}].name='{1}' call[address={2},call={3}].state={4} and reason={5}",
                                             client.Id, client.Name, addressId, callId, callState.ToString(), callReason.ToString()));
@@ -443,7 +470,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendCallStateAndCallInformation(lineId={0},callId={1},callState={2},callReason={3},callInfo={4})",
                                         addressId, callId, callState.ToString(), callReason.ToString(), callInfo.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendCallStateAndCallInformation: send call state and call information events to client[{0}].name='{1}' call[address={2},call={3}].state={4} and callReason={5}",
                                             client.Id, client.Name, addressId, callId, callState.ToString(), callReason.ToString()));
@@ -466,7 +493,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendCallsInQueue(queueId='{0}',calls={1})",
                                           queueId, calls.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendCallsInQueue: send calls in queue event to client[{0}].name='{1}' queue['{2}'].calls={3}",
                                             client.Id, client.Name, queueId, calls.ToString()));
@@ -489,7 +516,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendDisplay(displayId={0},display='{1}')",
                                         displayId.ToString(), display));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendDisplay: send display event to client[{0}].name='{1}' display[{2}]={3}",
                                             client.Id, client.Name, displayId.ToString(), display));
@@ -524,7 +551,7 @@ namespace TorneLio
 
                 log.Debug(string.Format("SendParkinglotMessage('{0}')", message));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendParkinglotMessage: send park reminder event to client[{0}].name='{1}' messageType='{2}' message='{3}'",
                                             client.Id, client.Name, messageType, message));
@@ -564,7 +591,7 @@ namespace TorneLio
                     return;
                 }
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendError: send error event to client[{0}].name='{1}' error='{2}'",
                                             client.Id, client.Name, error_message));
@@ -591,7 +618,7 @@ namespace TorneLio
 
                 log.Debug(string.Format("SendNotification('{0}')", message));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendNotification: send notification event to client[{0}].name='{1}' notification='{2}'",
                                             client.Id, client.Name, message));
@@ -613,7 +640,7 @@ namespace TorneLio
             {
                 log.Debug(string.Format("SendLinkState(state={0},info='{1}')", status.ToString(), info));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendLinkState: send link state event to client[{0}].name='{1}' status={2} info='{3}'",
                                             client.Id, client.Name, status.ToString(), info));
@@ -635,7 +662,7 @@ namespace TorneLio
                 log.Debug(string.Format("SendParkInformation(parkExtension='{0}',parkStatus={1})",
                                         parkExtension, parkStatus.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendParkInformation: send park information event to client[{0}].name='{1}' park[{2}].status={3}",
                                             client.Id, client.Name, parkExtension, parkStatus.ToString()));
@@ -656,7 +683,7 @@ namespace TorneLio
             {
                 log.Debug(string.Format("SendSCA({0})", sca));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendSCA: send SCA event to client[{0}].name='{1}' SCA={2}",
                                             client.Id, client.Name, sca.ToString()));
@@ -680,7 +707,7 @@ namespace TorneLio
 
                 log.Debug(string.Format("SendServerStatus(serverName='{0}',status={1})", serverName, status.ToString()));
 
-                foreach (IRenrodorApplicationClientInterface client in clients__)
+                foreach (IRenrodorApplicationClientInterface client in ClientsSnapshot())
                 {
                     log.Debug(string.Format("SendServerStatus: send server status event to client[{0}].name='{1}' server['{2}'].status={3}",
                                             client.Id, client.Name, serverName, status.ToString()));
