@@ -297,14 +297,12 @@ namespace TorneLio
 					return completeTransferCallRequest(configuredButtons, callsListView, out err_msg);
 
 				case 261:
-					// The results of hold and release are not returned. These cases break out and
-					// report true, and only err_msg carries any failure.
-					holdRequest(configuredButtons, callsListView, string.Empty, string.Empty, out err_msg);
-					break;
+					// The results of hold and release are returned, and err_msg carries any
+					// failure details.
+					return holdRequest(configuredButtons, callsListView, string.Empty, string.Empty, out err_msg);
 
 				case 262:
-					releaseRequest(configuredButtons, callsListView, string.Empty, string.Empty, out err_msg);
-					break;
+					return releaseRequest(configuredButtons, callsListView, string.Empty, string.Empty, out err_msg);
 
 				default:
 					err_msg = "invalid Fixed button id";
@@ -312,7 +310,7 @@ namespace TorneLio
 					return false;
 
 			}
-			// Reached only by the hold and release cases, which always report success.
+			// Not reached, since every case returns its own result.
 			return true;
 		}
 
