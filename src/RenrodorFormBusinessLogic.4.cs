@@ -396,7 +396,7 @@ namespace TorneLio
 
 					// If the caller gave a line but no call id, the connected call on that line is
 					// used as the call item.
-					if (string.IsNullOrEmpty(callId) || (callId != "0"))
+					if (string.IsNullOrEmpty(callId) || (callId == "0"))
 					{
 						item = callsListView.FindItemByAddressIdAndCallState(button.Address, RenrodorApplicationClientBase.CallState.connected);
 					}
@@ -749,7 +749,7 @@ namespace TorneLio
 
 					// If the caller gave a line but no call id, the connected call on that line is
 					// used as the call item.
-					if (string.IsNullOrEmpty(callId) || (callId != "0"))
+					if (string.IsNullOrEmpty(callId) || (callId == "0"))
 					{
 						item = callsListView.FindItemByAddressIdAndCallState(button.Address, RenrodorApplicationClientBase.CallState.connected);
 					}
