@@ -101,10 +101,9 @@ namespace TorneLio
                     err_msg = "invalid address id";
                     return false;
                 }
-                // An empty call id or a real one looks for the connected call on this line. A call
-                // id of "0" leaves item null, so the button's own call state and ids are used at
-                // line 124.
-                if (string.IsNullOrEmpty(callId) || !callId.Equals("0"))
+                // An empty call id or "0" looks for the connected call on this line. A real one is
+                // looked up by call id below.
+                if (string.IsNullOrEmpty(callId) || callId.Equals("0"))
                 {
                     item = callsListView.FindItemByAddressIdAndCallState(button.Address, RenrodorApplicationClientBase.CallState.connected);
                 }
