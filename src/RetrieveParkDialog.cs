@@ -73,6 +73,7 @@ namespace TorneLio
                 address__ = string.Empty;
 				parkextension__ = string.Empty;
                 consultUnpark__ = false;
+                result__ = System.Windows.Forms.DialogResult.Cancel;
 				
                 dlg__ = new RetrieveParkDialog();
                 addresses__ = addresses;
