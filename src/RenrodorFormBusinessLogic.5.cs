@@ -122,10 +122,9 @@ namespace TorneLio
                             return false;
                         }
 
-                        // This test is true for any callId other than "0", including an empty one.
-                        // When an explicit call id is also given, the connected call on this line
-                        // is taken first and the id lookup below is skipped.
-                        if (string.IsNullOrEmpty(callId) || callId != "0")
+                        // An empty call id or "0" takes the connected call on this line. An
+                        // explicit call id is looked up below.
+                        if (string.IsNullOrEmpty(callId) || callId == "0")
                         {
                             callItem = callsListView.FindItemByAddressIdAndCallState(configuredButton.Address, RenrodorApplicationClientBase.CallState.connected);
                         }
@@ -278,9 +277,9 @@ namespace TorneLio
                     err_msg = "invalid address id";
                     return false;
                 }
-                // This test is true for any callId other than "0", including an empty one, so the
-                // connected call on the line is preferred even when an explicit call id is given.
-                if (string.IsNullOrEmpty(callId) || callId != "0")
+                // An empty call id or "0" takes the connected call on the line. An explicit call id
+                // is looked up below.
+                if (string.IsNullOrEmpty(callId) || callId == "0")
                 {
                     callItem = callsListView.FindItemByAddressIdAndCallState(configuredButton.Address, RenrodorApplicationClientBase.CallState.connected);
                 }
@@ -694,9 +693,9 @@ namespace TorneLio
                         err_msg = "invalid address id";
                         return false;
                     }
-                    // This test is true for any callId other than "0", including an empty one, so
-                    // the line's connected call is preferred over an explicit call id.
-                    if (string.IsNullOrEmpty(callId) || callId != "0")
+                    // An empty call id or "0" takes the line's connected call. An explicit call id
+                    // is looked up below.
+                    if (string.IsNullOrEmpty(callId) || callId == "0")
                     {
                         callItem = callsListView.FindItemByAddressIdAndCallState(configuredButton.Address, RenrodorApplicationClientBase.CallState.connected);
                     }

@@ -400,11 +400,9 @@ namespace TorneLio
                         return false;
                     }
 
-                    // With an address given, a call id that is empty or anything other than "0"
-                    // leads here to look up the connected call on that button. A call found this
-                    // way takes precedence over the call id lookup below, which runs only while no
-                    // item has been found.
-                    if (string.IsNullOrEmpty(callId) || callId != "0")
+                    // With an address given, a call id that is empty or "0" leads here to look up
+                    // the connected call on that button. An explicit call id is looked up below.
+                    if (string.IsNullOrEmpty(callId) || callId == "0")
                     {
                         log.Debug(string.Format("startParkRequest: search for call assigned to button '{0}' and call state = connected", addressId));
                         cItem = callsListView.FindItemByAddressIdAndCallState(cButton.Address, RenrodorApplicationClientBase.CallState.connected);
