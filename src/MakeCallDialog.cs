@@ -100,8 +100,8 @@ namespace TorneLio
             {
                 // Reset first so that index 0 or -1 leaves the address empty.
                 address__ = string.Empty;
-                // An empty destination returns before result__ is set, so DoModal reports Cancel
-                // even though the button's own DialogResult still closes the form.
+                // An empty destination returns before result__ is set and before Close, so the
+                // dialog stays open.
                 destination__ = dlg__.textBoxDestination.Text;
                 
                 //you need SOMEthing to call.. its no good without a destination
@@ -174,7 +174,7 @@ namespace TorneLio
             // 
             // buttonOK
             // 
-            this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.None;
             this.buttonOK.Location = new System.Drawing.Point(122, 111);
             this.buttonOK.Name = "buttonOK";
             this.buttonOK.Size = new System.Drawing.Size(75, 23);
