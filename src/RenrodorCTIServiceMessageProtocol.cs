@@ -2854,12 +2854,13 @@ namespace TorneLio
                         else
                         {
                             valid_message = (tail_index > head_index) ? buffer__.Substring(head_index + 1, tail_index - head_index - 1) : string.Empty;
+                            // The frame leaves the buffer before it is parsed, so one that throws
+                            // is not parsed again with the next read.
+                            buffer__ = buffer__.Substring(tail_index + 1);
                             if (!string.IsNullOrEmpty(valid_message))
                             {
                                 parseMessage(client, valid_message);
                             }
-                            valid_message = buffer__.Substring(tail_index + 1);
-                            buffer__ = valid_message;
                         }
                     }
                 }
