@@ -218,7 +218,7 @@ namespace TorneLio.Tests
         }
 
         [Fact]
-        public void TransferConsultAndAlternateWithoutACallShowTheirError()
+        public void TransferConsultAlternateAndHoldWithoutACallShowTheirError()
         {
             program.Press("252");
             program.Dial("5557777");
@@ -232,6 +232,9 @@ namespace TorneLio.Tests
 
             program.Press("254");
             Wait.Until(() => program.Status("systemMessage") == "invalid function state");
+
+            program.Press("261");
+            Wait.Until(() => program.Status("systemMessage") == "invalid call id");
         }
 
         [Fact]
@@ -259,6 +262,24 @@ namespace TorneLio.Tests
             Wait.Until(() => program.Status("systemMessage").Contains("busy"));
             Assert.Equal(CallState.connected, program.LineState("1"));
             Assert.EndsWith(" connected", program.Server.DeviceState("2001"));
+        }
+
+        [Fact]
+        public void SingleStepTransferOfANamedHeldCallIsRefusedAndKeepsTheConnectedCall()
+        {
+            try
+            {
+                string held = program.HeldThenAnsweredAnother("5551234", "5552222");
+                string err = null;
+
+                Assert.False(Invoke(() => program.Form.HandleSingleStepTransferCallRequest("1", held, "5557777", out err)));
+                Assert.Equal("invalid call state", err);
+            }
+            finally
+            {
+                program.Server.Hangup("5551234");
+                program.Server.Hangup("5552222");
+            }
         }
 
         private bool makeCall(string line, string destination)

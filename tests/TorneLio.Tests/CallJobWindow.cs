@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Xunit;
 using static TorneLio.RenrodorApplicationClientBase;
 
 namespace TorneLio.Tests
@@ -23,6 +24,27 @@ namespace TorneLio.Tests
             Wait.Until(() => program.LineState(line) == CallState.ring);
             program.Press((262 + int.Parse(line)).ToString());
             Wait.Until(() => program.LineState(line) == CallState.connected);
+        }
+
+        /// <summary>A call from first answered and held on line 1, then one from second answered there; returns the held call's id.</summary>
+        public static string HeldThenAnsweredAnother(this ProgramFixture program, string first, string second)
+        {
+            program.Answered(first, "1");
+            string held, err = null;
+            program.LineState("1", out held);
+            program.Press("261");
+            Wait.Until(() => program.CallStateOf(held) == "hold");
+            string other = program.Server.IncomingCall(second, "2001").Split(' ')[1];
+            Wait.Until(() => program.CallStateOf(other) == "ring");
+            Assert.True(OnUi(program, () => program.Form.HandleAnswerRequest(string.Empty, other, out err)), err);
+            Wait.Until(() => program.CallStateOf(other) == "connected");
+            return held;
+        }
+
+        /// <summary>The call list's state (column 3) of a call.</summary>
+        public static string CallStateOf(this ProgramFixture program, string callId)
+        {
+            return program.Rows("callsListView").Where(r => r[0] == callId).Select(r => r[3]).FirstOrDefault();
         }
 
         /// <summary>The text of a status strip item (systemMessage, connectionStatus, sessionStatus).</summary>

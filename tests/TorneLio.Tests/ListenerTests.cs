@@ -220,6 +220,9 @@ namespace TorneLio.Tests
                 app.Ask("REQUEST RESPONSE|FAILED|AGENT LOGIN|", "REQUEST", "ACD FUNCTION", "AGENT LOGIN");
                 app.Ask("REQUEST RESPONSE|FAILED|BUTTON PRESS|", "REQUEST", "BUTTON PRESS");
                 app.Ask("REQUEST RESPONSE|FAILED|SYNC|", "REQUEST", "SYNC");
+                // a login without a name is dropped; the requests after it are still read
+                app.Send("LOGIN");
+                Thread.Sleep(300);
                 app.Ask("QUERY RESPONSE|SUCCESS|VERSION|", "QUERY", "VERSION");
                 Assert.Equal(string.Empty, program.Server.DeviceState("2001"));
             }

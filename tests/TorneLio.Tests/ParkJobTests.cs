@@ -215,6 +215,18 @@ namespace TorneLio.Tests
         }
 
         [Fact]
+        public void ParkOfANamedHeldCallIsRefusedAndKeepsTheConnectedCall()
+        {
+            string held = program.HeldThenAnsweredAnother(Caller, Other);
+            string slot = "6003", err = null;
+
+            Assert.False(Ui(() => program.Form.HandleParkRequest("1", held, ref slot, string.Empty, out err)));
+            Assert.Equal("invalid call state", err);
+            Assert.Equal("empty", SlotState("6003"));
+            Assert.Equal(new[] { "hold", "connected" }, program.CallStates("1").OrderByDescending(s => s));
+        }
+
+        [Fact]
         public void AParkButtonLeftWithoutDigitsIsCancelledWhenTheRequestTimesOut()
         {
             Answered(Caller, "1");
