@@ -52,8 +52,6 @@ namespace TorneLio
 
         public string DecodeMessageType(string message)
         {
-            string MessageType = "";
-
             // The null check comes before any decode so a missing serializer fails loudly instead
             // of being mistaken for an undecodable message.
             if (this.serializer__ == null)
@@ -73,9 +71,7 @@ namespace TorneLio
             log.Debug(string.Format("DecodeMessageType: message type = {0}", oDataClass.GetType().ToString()));
 
             //  CSTA2OAI.XYZ to get XYZ
-            MessageType = oDataClass.GetType().ToString().Split('.')[1];
-
-            return MessageType;
+            return oDataClass.GetType().ToString().Split('.')[1];
         }
 
 

@@ -104,8 +104,6 @@ namespace TorneLio
         {
             try
             {
-                // The state carries the logged form of the message.
-                string trace_message = (string)ar.AsyncState;
                 this.ClientSocket.EndSend(ar);
             }
             catch (Exception e)

@@ -1564,7 +1564,7 @@ namespace TorneLio
         {
             log.Debug(String.Format("CancelSingleStepTransferToParkExtension(callID={0})", callID));
 
-            if (!(this.cstaInterface__ as IRenrodorCSTACTIInterface).SupportSingleStepTransferForParkinglot)
+            if (!this.cstaInterface__.SupportSingleStepTransferForParkinglot)
             {
                 if (!string.IsNullOrEmpty(this.singleStepTransferParkCallID__))
                 {
@@ -1588,7 +1588,7 @@ namespace TorneLio
         {
             log.Debug(String.Format("CompleteSingleStepTransferToParkExtension(activeCallId={0},activeDeviceId={1},heldCallId={2},heldDeviceId={3})", activeCallID, activeDeviceID, heldCallID, heldDeviceID));
 
-            if (!(this.cstaInterface__ as IRenrodorCSTACTIInterface).SupportSingleStepTransferForParkinglot)
+            if (!this.cstaInterface__.SupportSingleStepTransferForParkinglot)
             {
                 if (!string.IsNullOrEmpty(this.singleStepTransferParkCallID__))
                 {

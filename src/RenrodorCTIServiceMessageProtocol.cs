@@ -195,7 +195,7 @@ namespace TorneLio
             {
                 if ((parkSlot.ParkTime != null) && (!parkSlot.ParkTime.Equals(DateTime.MinValue)))
                 {
-                    dateTime = (DateTime)parkSlot.ParkTime;
+                    dateTime = parkSlot.ParkTime;
                 }
                 else
                 {
@@ -2698,13 +2698,13 @@ namespace TorneLio
             {
                 switch (c)
                 {
-                    case (char)(0x02):
+                    case RenrodorParkingMessageProtocol.STX:
                         hmsg_ += "[0x02]";
                         break;
-                    case (char)(0x03):
+                    case RenrodorParkingMessageProtocol.ETX:
                         hmsg_ += "[0x03]";
                         break;
-                    case (char)(0x1C):
+                    case RenrodorParkingMessageProtocol.FS:
                         hmsg_ += "[0x1c]";
                         break;
                     default:
@@ -2713,7 +2713,7 @@ namespace TorneLio
                 }
             }
             log.Debug(string.Format("parseMessage(client={0}, message='{1}'", client.Id, hmsg_));
-            string[] msgs = msg.Split((char)0x1C);  // message bytes delimiter
+            string[] msgs = msg.Split(RenrodorParkingMessageProtocol.FS);  // message bytes delimiter
             int msgs_len = msgs.Length;
             log.Debug(string.Format("parseMessage: number of submessages ={0}", msgs_len.ToString()));
 
@@ -2837,8 +2837,8 @@ namespace TorneLio
 
                 while (!string.IsNullOrEmpty(buffer__))
                 {
-                    head_index = buffer__.IndexOf('\x2');
-                    tail_index = buffer__.IndexOf('\x3');
+                    head_index = buffer__.IndexOf(RenrodorParkingMessageProtocol.STX);
+                    tail_index = buffer__.IndexOf(RenrodorParkingMessageProtocol.ETX);
 
                     if (head_index == -1)
                     {

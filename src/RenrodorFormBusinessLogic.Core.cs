@@ -578,14 +578,12 @@ namespace TorneLio
 
             try
             {
-                string extensionToPark = parkExtension;
-
                 log.Debug(string.Format("ParkinglotPark(callID='{0}',deviceID='{1}',parkExtension='{2}',parkMessage='{3}')",
-                        callId, deviceId, extensionToPark, parkMessage));
+                        callId, deviceId, parkExtension, parkMessage));
 
                 // Reserving comes before the transfer. If no slot is reserved, the call is never
                 // transferred, and the caller's extension is cleared.
-                var parkslot = ParkinglotReserveParkExtension(extensionToPark, parkMessage, out err_msg);
+                var parkslot = ParkinglotReserveParkExtension(parkExtension, parkMessage, out err_msg);
                 if (parkslot != null)
                 {
                     // The extension is taken from the reserved slot and trimmed. With a system

@@ -486,8 +486,7 @@ namespace TorneLio
                 // not sent from here.
                 if (!string.IsNullOrEmpty(CTIConfiguration.ParkinglotURI))
                 {
-                    string reqParkExtension = parkExtension;
-                    ParkSlot pSlot = this.ParkinglotReserveParkExtension(reqParkExtension, string.Empty, out err_msg);
+                    ParkSlot pSlot = this.ParkinglotReserveParkExtension(parkExtension, string.Empty, out err_msg);
                     if (pSlot == null)
                     {
                         log.Error(string.Format("startParkRequest: Unable to reserve park extension error = {0}", err_msg));
