@@ -763,17 +763,17 @@ namespace TorneLio
 
         internal string handleQueryReasonCodes(string[] msgs, int msgs_len)
         {
-            string reasonCode = "REASON CODES";
+            string reasonCodesFunction = "REASON CODES";
             if ((msgs_len < 3) || (msgs == null))
             {
                 log.Error("handleQueryReasonCodes: error=invalid query message format.");
-                return CreateQueryResponse(QueryStatus.failed, reasonCode, "invalid message format");
+                return CreateQueryResponse(QueryStatus.failed, reasonCodesFunction, "invalid message format");
             }
 
             if (RenrodorGlobalData.cti_interface__ == null)
             {
                 log.Error("handleQueryReasonCodes: error=invalid cti interface.");
-                return CreateQueryResponse(QueryStatus.failed, reasonCode, "invalid CTI interface");
+                return CreateQueryResponse(QueryStatus.failed, reasonCodesFunction, "invalid CTI interface");
             }
             List<ReasonCode> reasonCodeList = null;
             string rptCode = msgs[2];
@@ -802,7 +802,7 @@ namespace TorneLio
             if ((reasonCodeList == null) || (reasonCodeList.Count == 0))
             {
                 log.Warn(string.Format("handleQueryReasonCodes: Reason codes for type '{0}' is not available for query", rptCode));
-                return (CreateQueryResponse(QueryStatus.failed, reasonCode, string.Format("Reason codes for type '{0}' is not available for query", rptCode)));
+                return (CreateQueryResponse(QueryStatus.failed, reasonCodesFunction, string.Format("Reason codes for type '{0}' is not available for query", rptCode)));
             }
 
             string reasonCodes = string.Empty;
@@ -815,22 +815,22 @@ namespace TorneLio
                 }
                 reasonCodes += string.Format("{0}|{1}", rc.Code.ToString(), rc.Info);
             }
-            return CreateQueryResponse(QueryStatus.success, reasonCode, reasonCodes);
+            return CreateQueryResponse(QueryStatus.success, reasonCodesFunction, reasonCodes);
         }
 
         internal string handleQueryParkSlot(string[] msgs, int msgs_len)
         {
             string response = string.Empty;
-            string parkslot = "PARKSLOT";
+            string parkSlotFunction = "PARKSLOT";
 
             if (msgs != null)
             {
-                parkslot = msgs[1];
+                parkSlotFunction = msgs[1];
             }
             if ((msgs_len < 3) || (msgs == null))
             {
                 log.Error("handleQueryParkSlot: error=invalid query message format.");
-                response = CreateQueryResponse(QueryStatus.failed, parkslot, "invalid message format");
+                response = CreateQueryResponse(QueryStatus.failed, parkSlotFunction, "invalid message format");
                 return response;
             }
 
@@ -845,12 +845,12 @@ namespace TorneLio
                 if (parkSlot != null)
                 {
                     parkSlotStr = ConvertParkSlotToString(parkSlot);
-                    response = CreateQueryResponse(QueryStatus.success, parkslot, parkSlotStr);
+                    response = CreateQueryResponse(QueryStatus.success, parkSlotFunction, parkSlotStr);
                 }
                 else
                 {
                     info = string.Format("Unable to query parkslot park extension '{0}'", extension);
-                    response = CreateQueryResponse(QueryStatus.failed, parkslot, info);
+                    response = CreateQueryResponse(QueryStatus.failed, parkSlotFunction, info);
                 }
             }
             else
@@ -859,7 +859,7 @@ namespace TorneLio
                 {
                     info = string.Format("Unable to query parkslot park extension '{0}'", extension);
                 }
-                response = CreateQueryResponse(QueryStatus.failed, parkslot, info);
+                response = CreateQueryResponse(QueryStatus.failed, parkSlotFunction, info);
             }
 
             return response;

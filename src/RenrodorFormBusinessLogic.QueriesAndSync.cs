@@ -414,15 +414,15 @@ namespace TorneLio {
             }
             // generate park solt events
             String err_msg;
-            List<ParkSlot> parkedSeats = GetParkSlots(parkExtensions,out err_msg);
-            // A null result means no parking lot is configured, and that is not an error. An empty
+            List<ParkSlot> parkSlots = GetParkSlots(parkExtensions,out err_msg);
+            // A null result means the slots could not be fetched, and nothing is sent. An empty
             // list also sends nothing.
-            if (parkedSeats == null)
+            if (parkSlots == null)
             {
-                return; // parking lot client is not configured
+                return;
             }
 
-            foreach (var slot in parkedSeats)
+            foreach (var slot in parkSlots)
             {                
                 client.SendParkSlotEvent(slot);
             }

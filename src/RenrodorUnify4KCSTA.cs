@@ -64,9 +64,9 @@ namespace TorneLio
                 throw new ArgumentException("invalid ConnectionClearedEvent.DroppedConnection");
             }
 
-            var callid = string.Empty;
+            var releasingDisplayNumber = string.Empty;
             var extension = string.Empty;
-            var localId = string.Empty;
+            var releasingName = string.Empty;
             var device = string.Empty;
             var localExt = string.Empty;
             // The dropped connection's device id yields the device and local extension used as
@@ -78,7 +78,7 @@ namespace TorneLio
             // fallback path can run.
             if (connectionClearedEvent.ReleasingDevice != null && !string.IsNullOrEmpty(connectionClearedEvent.ReleasingDevice.Identifier))
             {
-                ParseCallInfoId(connectionClearedEvent.ReleasingDevice.Identifier, out extension, out localId, out callid);
+                ParseCallInfoId(connectionClearedEvent.ReleasingDevice.Identifier, out extension, out releasingName, out releasingDisplayNumber);
             }
 
             log.Debug(string.Format("HandleConnectionClearedEvent: ReleasingDevice='{0}' DroppedConnection[device='{1}',extension='{2}'] LocalConnectionInfo={3}",
