@@ -341,8 +341,7 @@ namespace TorneLio
                                 tmpCallReason = RenrodorApplicationClientBase.CallReason.normal;
                                 // Enum.TryParse sets its out value to the enum default when it
                                 // fails, so each failed parse is reset to an explicit fallback.
-                                // TryParse also accepts numeric text and names that differ only in
-                                // case.
+                                // TryParse also accepts numeric text.
                                 if ((!string.IsNullOrEmpty(item.SubItems[2].Text) && 
                                     (!Enum.TryParse<RenrodorApplicationClientBase.CallType>(item.SubItems[2].Text, out tmpCallType))))
                                 {

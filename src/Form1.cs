@@ -534,7 +534,6 @@ namespace TorneLio
         /// </summary>
         private void consultation(string title, ConsultOptionType consultType)
         {
-            // the dialog keeps an earlier OK when closed from the title bar; the destination is cleared
             if (ConsultationDialog.DoModal(title) != DialogResult.OK || string.IsNullOrEmpty(ConsultationDialog.Destination)) return;
             run((out string err_msg) => HandleConsultationCallRequest(string.Empty, string.Empty, ConsultationDialog.Destination, consultType, out err_msg));
         }

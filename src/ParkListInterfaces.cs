@@ -15,8 +15,8 @@ namespace TorneLio
     }
 
     /// <summary>
-    /// Park reminders held as message type and text. RemoveLastParkReminder drops only the most
-    /// recent one.
+    /// Park reminders held as message type and text. RemoveLastParkReminder drops only the oldest
+    /// one.
     /// </summary>
     public interface IParkRemindersInterface
     {

@@ -67,7 +67,7 @@ namespace TorneLio
                     // the default width.
                     Items.Clear();
 
-                    // Reset the width of the message column to its default before clear
+                    // Reset the width of the message column to its default
                     if (defaultMessageColumnWidth__ > 0)
                     {
                         Columns[2].Width = defaultMessageColumnWidth__;

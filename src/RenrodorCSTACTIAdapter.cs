@@ -741,8 +741,8 @@ namespace TorneLio
         }
 
         /// <summary>
-        /// The session request is sent before the status bar shows connected.
-        /// StartSessionWithServer sets connectedStatus__ itself when it sees the link is up.
+        /// StartSessionWithServer sets connectedStatus__ and the status bar itself when it sees the
+        /// link is up, before it sends the session request; they are set again here.
         /// </summary>
         internal void OnConnected(object source, EventArgs e)
         {
@@ -860,8 +860,8 @@ namespace TorneLio
 
                             SetLastMessageSent(msg);
 
-                            // The reset time is stamped at send time, so the 15-second interval
-                            // counts from the send and not from the reply.
+                            // The reset time is stamped at send time and again when the positive
+                            // reply arrives, so a lost reply does not stop the keep-alives.
                             ResetSessionTime = DateTime.Now;
                         }
                         else
@@ -4753,8 +4753,8 @@ namespace TorneLio
                         // session has outlived sessionDuration__.
                         if (mType == "StartApplicationSession")
                         {
-                            // The session is only abandoned when a SessionId exists and more than
-                            // 180 seconds have passed since SessionStartTime. Example: if the
+                            // The session is only abandoned when a SessionId exists and at least
+                            // sessionDuration__ (180) seconds have passed since SessionStartTime. Example: if the
                             // session started at 10:00:00, a tick at 10:03:00 or later clears the
                             // id and starts a fresh session.
                             if (!string.IsNullOrEmpty(SessionId) && (timeElapsedChecker__.SecondsElapsed(SessionStartTime) >= sessionDuration__))

@@ -74,9 +74,9 @@ namespace TorneLio
 						return false;
 					}
 
-					// A call id of "0" means the call was not named, so the ringing call on this
-					// button's line is taken instead; a named call id is looked up in the call
-					// list just below and replaces this result.
+					// The ringing call on this button's line is taken, unless the call id is "0";
+					// a named call id is looked up in the call list just below and replaces this
+					// result.
 					if (string.IsNullOrEmpty(callId) || (callId != "0"))
 					{
 						item = callsListView.FindItemByAddressIdAndCallState(button.Address, RenrodorApplicationClientBase.CallState.ring);

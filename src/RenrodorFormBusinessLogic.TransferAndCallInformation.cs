@@ -55,7 +55,7 @@ namespace TorneLio
             }
 
             // A non-empty OriginalConsultationCall means a transfer or consultation is already
-            // tracked, so only one may be in progress at a time. Line 148 sets it on success.
+            // tracked, so only one may be in progress at a time. It is set below on success.
             if (!string.IsNullOrEmpty(OriginalConsultationCall))
             {
                 log.Debug(string.Format("singleStepTransferCallRequest: there is already a consultation call in progress."));
@@ -84,7 +84,7 @@ namespace TorneLio
                     }
                     log.Debug(string.Format("singleStepTransferCallRequest: found a connected call state item call id = '{0}' address id = '{1}'",item.CallId,item.AddressId));
                     // The button may stay null when no configured button has this address.
-                    // OriginalLine then falls back to item.AddressId at line 147.
+                    // OriginalLine then falls back to item.AddressId below.
                     button = configuredButtons.Find(x => x.Address == item.AddressId);
                 }
             }
@@ -157,7 +157,7 @@ namespace TorneLio
             }
 
             // OriginalLine and OriginalConsultationCall are set before the CTI request. This
-            // blocks a second transfer at line 59 while this one is pending.
+            // blocks a second transfer at the check above while this one is pending.
             if (button != null)
             {
                 OriginalLine = button.Address;
@@ -505,8 +505,8 @@ namespace TorneLio
             if (item == null)
                 item = callsListView.FindItemByCallState(RenrodorApplicationClientBase.CallState.soft_hold);
                         
-            // If the chosen call has no stored information, the method returns at once with an
-            // empty display. The button scan below is not tried in that case.
+            // If the chosen call has stored information, its display is returned at once, empty
+            // when it holds no DISPLAY entry. Otherwise the button scan below is tried.
             if ((item != null) && (!string.IsNullOrEmpty(item.CallId)) && this.callInformation__.ContainsKey(item.CallId))
             {
                 foreach (CallInformation info in this.callInformation__[item.CallId])

@@ -9,7 +9,7 @@ namespace TorneLio
 {
 	/// <summary>
 	/// Adapter that turns operator actions into switch request strings and switch events into call
-	/// and button states on the operator form. Every method is virtual so a switch-specific
+	/// and button states on the operator form. Every public method is virtual so a switch-specific
 	/// subclass can override single steps. The event handlers write through
 	/// RenrodorGlobalData.form__, and only ResetSingleStepStransfer and
 	/// doApplicationDefinedButtonPress check it for null.

@@ -370,7 +370,7 @@ namespace TorneLio
         }
         call_info.Add(new CallInformation("AddedParty", device));
       }
-      // EstablishedEvent may not be sent prior to ConferencedEvent (#10248)
+      // EstablishedEvent may not be sent prior to ConferencedEvent
       else if (!string.IsNullOrEmpty(lastNumberDialed))
       {
         // Used when the event has no added party, so the conference still shows whom was dialed.

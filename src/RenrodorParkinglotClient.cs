@@ -169,14 +169,14 @@ namespace TorneLio
                     parkNotifier__.RenrodorParkServiceReset -= OnParkinglotServiceReset;
 
                     parkNotifier__.Stop();
-                    // Clearing the field makes later API calls throw until Start is called again.
                     parkNotifier__ = null;
                 }
 
                 // Dispose of the park client
                 if (parkClient__ != null)
                 {
-                    // This only drops the reference; nothing is disposed here.
+                    // This only drops the reference; nothing is disposed here. Later API calls
+                    // throw until Start is called again.
                     parkClient__ = null;
                 }
             }

@@ -300,7 +300,7 @@ namespace StandIn
             return new DigitsGeneratedEvent { Connection = v.Conn(leg), DigitGeneratedList = digits };
         }
 
-        /// <summary>The agent event for a requested state (upper- or lower-case spelling), or null for none.</summary>
+        /// <summary>The agent event for a reported (lower-case) state, or null for none.</summary>
         internal virtual object AgentEvent(AgentState reported, string agentId, string reason)
         {
             switch (reported)

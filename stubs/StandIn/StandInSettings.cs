@@ -8,7 +8,7 @@ using Renrodor_CSTA2OAI;
 
 namespace StandIn
 {
-    /// <summary>What the switch stand-in answers with. The defaults are those of the shipped App.config.</summary>
+    /// <summary>What the switch stand-in answers with. The defaults are those of the shipped App.config, except that no DeviceNames are set.</summary>
     public class StandInSettings
     {
         public StandInSettings()

@@ -9,7 +9,7 @@ using static TorneLio.RenrodorApplicationClientBase;
 namespace TorneLio.Tests
 {
     /// <summary>
-    /// The park jobs (form1-ui.md §6 jobs 12-19, 26) from the window's buttons and from the Form1 members the
+    /// The park jobs from the window's buttons and from the Form1 members the
     /// dialogs hand their result to, through RenrodorParkinglotClient, the park stubs and the stand-ins; each
     /// test reads the slot list, the reminders, the parked-extension label and the call list off the window.
     /// </summary>
