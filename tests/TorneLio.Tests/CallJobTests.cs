@@ -108,10 +108,10 @@ namespace TorneLio.Tests
             Wait.Until(() => program.CallStates("1").Contains("connected") && program.CallStates("1").Contains("soft_hold"));
 
             program.Press("254");
-            Wait.Until(() => state(callId) == "connected" && program.CallStates("1").Contains("soft_hold"));
+            Wait.Until(() => program.CallStateOf(callId) == "connected" && program.CallStates("1").Contains("soft_hold"));
 
             program.Press("253");
-            Wait.Until(() => program.CallStates("1").SequenceEqual(new[] { "connected" }) && state(callId) == "connected");
+            Wait.Until(() => program.CallStates("1").SequenceEqual(new[] { "connected" }) && program.CallStateOf(callId) == "connected");
             Assert.DoesNotContain("5557777", program.Server.Describe());
         }
 
@@ -286,11 +286,6 @@ namespace TorneLio.Tests
         {
             string err;
             return Invoke(() => program.Form.HandleMakeCallRequest(ref line, destination, out err));
-        }
-
-        private string state(string callId)
-        {
-            return program.Rows("callsListView").Where(r => r[0] == callId).Select(r => r[3]).FirstOrDefault();
         }
 
         private bool Invoke(Func<bool> request)
