@@ -292,7 +292,7 @@ namespace TorneLio
             {
                 throw new System.ArgumentException("invalid sca");
             }
-            return "" + sca.ToString() + "\x3";
+            return "\x2" + "EVENT" + "\x1C" + "SCA" + "\x1C" + sca.ToString() + "\x3";
         }
 
         public bool IsEventMonitor(string eventStr)  // Returns "true" if the client wants to monitor a particular event; returns false if the event table is empty
