@@ -56,9 +56,8 @@ namespace TorneLio.Tests
             program.Press("256");
 
             Wait.Until(() => SlotState("6002") == "Parked");
-            Wait.Until(() => program.LineState("1") == CallState.idle);
+            Wait.Until(() => program.LineState("1") == CallState.idle && Rows("callsListView").Count == 0);
             Assert.Equal("6002", Label());
-            Assert.Empty(Rows("callsListView"));
         }
 
         [Fact]
