@@ -21,9 +21,9 @@ namespace TorneLio.Tests
         public static void Answered(this ProgramFixture program, string from, string line)
         {
             program.Server.IncomingCall(from, "200" + line);
-            Wait.Until(() => program.LineState(line) == CallState.ring);
+            Wait.Until(() => program.LineState(line) == CallState.ring && program.CallStates(line).Contains("ring"));
             program.Press((262 + int.Parse(line)).ToString());
-            Wait.Until(() => program.LineState(line) == CallState.connected);
+            Wait.Until(() => program.LineState(line) == CallState.connected && program.CallStates(line).Contains("connected"));
         }
 
         /// <summary>A call from first answered and held on line 1, then one from second answered there; returns the held call's id.</summary>

@@ -49,7 +49,7 @@ namespace TorneLio.Tests
         [Fact]
         public void ParkButtonParksTheCallInTheDialledSlot()
         {
-            Answered(Caller, "1");
+            program.Answered(Caller, "1");
 
             program.Press("256");
             Dial("6002");
@@ -63,7 +63,7 @@ namespace TorneLio.Tests
         [Fact]
         public void ParkDialogWithoutExtensionParksInAFreeSlotWithTheMessage()
         {
-            Answered(Caller, "1");
+            program.Answered(Caller, "1");
 
             string slot = string.Empty, err;
             Assert.True(ParkDialog(ref slot, "blue coat", out err), err);
@@ -78,7 +78,7 @@ namespace TorneLio.Tests
         [Fact]
         public void StartParkThenCompleteParkWithAMessageParksTheCall()
         {
-            Answered(Caller, "1");
+            program.Answered(Caller, "1");
 
             program.Press("250");
             Dial("6003");
@@ -113,7 +113,7 @@ namespace TorneLio.Tests
         public void RetrieveWithAnActiveCallNotConsultingTransfersItToThePick()
         {
             Parked(Caller, "6001");
-            Answered(Other, "1");
+            program.Answered(Other, "1");
 
             string err;
             Assert.True(RetrieveDialog("6001", false, out err), err);
@@ -128,7 +128,7 @@ namespace TorneLio.Tests
         public void RetrieveByConsultingThenJoinConferencesTheParkedCall()
         {
             Parked(Caller, "6001");
-            Answered(Other, "1");
+            program.Answered(Other, "1");
 
             string err;
             Assert.True(RetrieveDialog("6001", true, out err), err);
@@ -149,7 +149,7 @@ namespace TorneLio.Tests
         public void CancelRetrieveReturnsTheCallToParkAndTheLineToItsCall()
         {
             Parked(Caller, "6001");
-            Answered(Other, "1");
+            program.Answered(Other, "1");
             string err;
             Assert.True(RetrieveDialog("6001", true, out err), err);
             Wait.Until(() => CallStates("1").OrderBy(c => c).SequenceEqual(new[] { "connected", "soft_hold" }));
@@ -201,7 +201,7 @@ namespace TorneLio.Tests
         public void ParkIsRefusedForATakenSlotAndTheCallStaysOnTheLine()
         {
             Parked(Caller, "6002");
-            Answered(Other, "1");
+            program.Answered(Other, "1");
 
             string slot = "6002", err;
             Assert.False(ParkDialog(ref slot, string.Empty, out err));
@@ -228,7 +228,7 @@ namespace TorneLio.Tests
         [Fact]
         public void AParkButtonLeftWithoutDigitsIsCancelledWhenTheRequestTimesOut()
         {
-            Answered(Caller, "1");
+            program.Answered(Caller, "1");
 
             program.Press("256");
             Assert.NotEqual(string.Empty, program.Display(3));
@@ -253,7 +253,7 @@ namespace TorneLio.Tests
         [Fact]
         public void ASlotOfAnotherSiteAndItsRemindersStayOutOfTheWindow()
         {
-            Answered(Caller, "1");
+            program.Answered(Caller, "1");
             string slot = "6011", err;
             Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
             Wait.Until(() => QuerySlot("6011").State == ParkStates.ParkSlotState.Parked);
@@ -267,7 +267,7 @@ namespace TorneLio.Tests
         {
             WithoutParkingLot(() =>
             {
-                Answered(Caller, "1");
+                program.Answered(Caller, "1");
                 string slot = "6001", err;
                 Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
                 Wait.Until(() => Label() == "6001");
@@ -286,14 +286,14 @@ namespace TorneLio.Tests
         {
             WithoutParkingLot(() =>
             {
-                Answered(Caller, "1");
+                program.Answered(Caller, "1");
                 program.Press("250");
                 Dial("7006");
                 program.Press("250");
                 Assert.Equal("7006", Label());
                 Wait.Until(() => program.LineState("1") == CallState.idle);
 
-                Answered(Other, "1");
+                program.Answered(Other, "1");
                 string err;
                 Assert.True(RetrieveDialog("7006", true, out err), err);
                 Wait.Until(() => CallStates("1").OrderBy(c => c).SequenceEqual(new[] { "connected", "soft_hold" }));
@@ -310,18 +310,10 @@ namespace TorneLio.Tests
 
         // ---- helpers ----
 
-        private void Answered(string from, string line)
-        {
-            program.Server.IncomingCall(from, "200" + line);
-            Wait.Until(() => program.LineState(line) == CallState.ring);
-            program.Press((262 + int.Parse(line)).ToString());
-            Wait.Until(() => program.LineState(line) == CallState.connected);
-        }
-
         /// <summary>A call from an outside number answered on line 1 and parked at slot.</summary>
         private void Parked(string from, string slot)
         {
-            Answered(from, "1");
+            program.Answered(from, "1");
             string err;
             Assert.True(ParkDialog(ref slot, string.Empty, out err), err);
             Wait.Until(() => SlotState(slot) == "Parked");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using static TorneLio.RenrodorApplicationClientBase;
@@ -38,7 +39,7 @@ namespace TorneLio.Tests
                 program.Press("252");
                 Dial("2003");
                 program.Press("252");
-                Wait.Until(() => program.LineState("2") == CallState.idle && program.LineState("3") == CallState.ring);
+                Wait.Until(() => program.LineState("2") == CallState.idle && program.LineState("3") == CallState.ring && program.CallStates("3").Contains("ring"));
                 Assert.Equal("single step transfer to '2003' completed successfully", StatusText());
                 program.Press("265");
                 Wait.Until(() => program.LineState("3") == CallState.connected && program.Server.DeviceState("5551234").EndsWith(" connected"));
@@ -90,7 +91,7 @@ namespace TorneLio.Tests
             With(CTIInterfaceTypes.NEC, "NEC", () =>
             {
                 program.Server.IncomingCall("5551234", "2001");
-                Wait.Until(() => program.LineState("1") == CallState.ring);
+                Wait.Until(() => program.LineState("1") == CallState.ring && program.CallStates("1").Contains("ring"));
                 string err;
                 Assert.True(RenrodorGlobalData.cti_interface__.HandleButtonPressRequest(263, out err), err);
                 Wait.Until(() => program.LineState("1") == CallState.connected);
@@ -153,10 +154,7 @@ namespace TorneLio.Tests
 
         private void Answer()
         {
-            program.Server.IncomingCall("5551234", "2001");
-            Wait.Until(() => program.LineState("1") == CallState.ring);
-            program.Press("263");
-            Wait.Until(() => program.LineState("1") == CallState.connected);
+            program.Answered("5551234", "1");
         }
 
         /// <summary>Consults destination with the transfer (260) or conference (259) button until it answers.</summary>

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 using static TorneLio.RenrodorApplicationClientBase;
 
@@ -31,7 +32,7 @@ namespace TorneLio.Tests
         public void IncomingCallRingsItsLineAndPressingTheLineAnswersIt()
         {
             program.Server.IncomingCall("5551234", "2001");
-            Wait.Until(() => program.LineState("1") == CallState.ring);
+            Wait.Until(() => program.LineState("1") == CallState.ring && program.CallStates("1").Contains("ring"));
 
             program.Press("263");
 
