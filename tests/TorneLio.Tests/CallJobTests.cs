@@ -38,7 +38,7 @@ namespace TorneLio.Tests
                 program.Press("263");
                 program.Dial("5551234");
                 program.Press("255");
-                Wait.Until(() => program.LineState("1") == CallState.connected);
+                Wait.Until(() => program.LineState("1") == CallState.connected && seen.Values.Contains("connected"));
                 Assert.Equal(new[] { "dialtone", "proceeding", "ringback", "connected" }, seen.Values);
             }
             Assert.EndsWith(" connected", program.Server.DeviceState("2001"));
@@ -50,7 +50,7 @@ namespace TorneLio.Tests
             using (WindowRecorder seen = new WindowRecorder(program, () => program.CallStates("2").FirstOrDefault()))
             {
                 Assert.True(makeCall("2", "5551234"));
-                Wait.Until(() => program.LineState("2") == CallState.connected);
+                Wait.Until(() => program.LineState("2") == CallState.connected && seen.Values.Contains("connected"));
                 Assert.Equal(new[] { "dialtone", "proceeding", "ringback", "connected" }, seen.Values);
             }
             Assert.EndsWith(" connected", program.Server.DeviceState("2002"));

@@ -30,7 +30,7 @@ namespace TorneLio.Tests
                 Dial("5551234");
                 program.Press("264");
                 Wait.Until(() => program.LineState("2") == CallState.ringback);
-                Wait.Until(() => program.LineState("2") == CallState.connected);
+                Wait.Until(() => program.LineState("2") == CallState.connected && program.CallStates("2").Contains("connected"));
 
                 Consult("260", "5557777", "2");
                 program.Press("253");
@@ -94,7 +94,7 @@ namespace TorneLio.Tests
                 Wait.Until(() => program.LineState("1") == CallState.ring && program.CallStates("1").Contains("ring"));
                 string err;
                 Assert.True(RenrodorGlobalData.cti_interface__.HandleButtonPressRequest(263, out err), err);
-                Wait.Until(() => program.LineState("1") == CallState.connected);
+                Wait.Until(() => program.LineState("1") == CallState.connected && program.CallStates("1").Contains("connected"));
 
                 Consult("260", "5557777", "1");
                 program.Press("260");
